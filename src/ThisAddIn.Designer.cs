@@ -1,0 +1,10 @@
+namespace VelneDex
+{
+    partial class ThisAddIn
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+    }
+}
