@@ -17,6 +17,7 @@ namespace VelneDex
         internal string m_sComp;
         internal int m_nPeriods;
         internal bool m_bNewest;
+        internal int m_nCurDate;
         internal List<double> m_dDateList;          // Daily/weekly/monthly/quarterly. This will have 1 or 2 elements in most cases, but could have more. 
 
         internal DayEnum m_days = DayEnum.TradingDays;                              // Enum TradingDays, WeekDays, or CalendarDays

@@ -251,7 +251,7 @@ namespace VelneDex
                     }
                     else if (pxFld.IsFun())
                     {
-                        ParseFun(pxFld, cell.Formula);
+                        pxFld.ParseFun(cell.Formula);
                     }
                 }
                 c = c + pxSym.FieldCnt();
@@ -771,13 +771,13 @@ namespace VelneDex
             for (int r = 0; r < periods; r++) // each History data row
             {
                 // Data rows start at m_nDesc + 2, below the symbol, description and header rows.
-                TableObj.SetErrVal(GetCell(r + m_nDesc + 1 + 1, 0), 0.0, false); // clear the date
+                SetErrVal(GetCell(r + m_nDesc + 1 + 1, 0), 0.0, false); // clear the date
             }
             for (int s = 0; s < nSym; s++)
             {
                 if (m_nDesc > 0)
                 {
-                    TableObj.SetErrVal(GetCell(1, column), 0.0, false); // clear the Description field for each symbol
+                    SetErrVal(GetCell(1, column), 0.0, false); // clear the Description field for each symbol
                 }
                 pxSym = m_data.m_Syms[s];
                 f = pxSym.m_Fields.Count;
@@ -785,7 +785,7 @@ namespace VelneDex
                 {
                     for (int c = 0; c < f; c++) // Each data column for this symbol
                     {
-                        TableObj.SetErrVal(GetCell(r + 1 + m_nDesc + 1, c + column), 0.0, false);
+                        SetErrVal(GetCell(r + 1 + m_nDesc + 1, c + column), 0.0, false);
                     }
                 }
                 column = column + pxSym.FieldCnt(); // Account for the data columns just set

@@ -532,7 +532,7 @@ namespace VelneDex
             // The name is removed but the cell's contents stay.
             m_anchor.RemoveName();                                      // Does not delete the anchor cell name
         }
-        internal void ClearRng(Range xRng)   // Drill into an Excel range and clear things out
+        internal void ClearRng(Range xRng = null)   // Drill into an Excel range and clear things out
         {
             // If we pass in null, we want to clear all the cells in the active table
             if (xRng == null)

@@ -6,5 +6,12 @@ namespace VelneDex
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.IContainer components = null;
+
+        internal Microsoft.Office.Interop.Excel.Application Application;
+    }
+
+    internal sealed partial class Globals
+    {
+        internal static ThisAddIn ThisAddIn { get; set; }
     }
 }

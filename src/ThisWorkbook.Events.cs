@@ -13,7 +13,6 @@ namespace VelneDex
 
         internal static System.Windows.Forms.Timer m_timer;
 
-        static internal ConcurrentQueue<Tuple<TableHistory, string>> WaitingToExpand = new ConcurrentQueue<Tuple<TableHistory, string>>();
 
         #region WorkbookOpen/Save/AfterSave/BeforeClose Logic
 

@@ -13,7 +13,7 @@ namespace VelneDex.UserSettings
     /// </summary>
     public static void Apply(PxStyleEnum pxStyle, evvorioExcel.Range range, string datatype = null, string fraction = null)
     {
-      if (pxStyle == PxStyleEnum.Normal)
+      if (pxStyle == PxStyleEnum.Clear)
       {
         range.Clear();
         range.Style = "Normal";

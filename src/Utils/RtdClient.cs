@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Timers;
 using Microsoft.Office.Interop.Excel;
-using AppX = VelneDex.Utils.AppX;
+using AppX = VelneDex.AppX;
 using Timer = System.Timers.Timer;
 
 namespace VelneDex.Utils;

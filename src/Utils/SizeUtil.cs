@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using AppX = VelneDex.Utils.AppX;
+using AppX = VelneDex.AppX;
 
 namespace VelneDex.Utils;
 

@@ -1,0 +1,45 @@
+using System.Windows.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VelneDex.Tests
+{
+    /// <summary>
+    /// Joins the add-in to the Excel stand-in as the add-in's start does: one application whose
+    /// window owns the message boxes, and a new workbook made the add-in's current one.
+    /// </summary>
+    internal static class Host
+    {
+        private static readonly Form Window = new Form();
+
+        internal static Excel.Application App => Globals.ThisAddIn.Application;
+
+        internal static Excel.Worksheet NewWorkbook()
+        {
+            Globals.ThisAddIn = new ThisAddIn { Application = new Excel.Application(Window.Handle.ToInt32()) };
+            Excel.Workbook wb = App.Workbooks.Add();
+            AppX.SetWB(wb);
+            AppX.m_WBDict.Clear();
+            return (Excel.Worksheet)wb.ActiveSheet;
+        }
+
+        /// <summary>Answers the next message box with the given button, as a user would.</summary>
+        internal static List<string> Answer(DialogResult answer)
+        {
+            var seen = new List<string>();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && f.Visible).ToList())
+                {
+                    seen.Add(string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    f.DialogResult = answer;
+                    timer.Stop();
+                }
+            };
+            timer.Start();
+            return seen;
+        }
+    }
+}
