@@ -33,7 +33,9 @@ namespace VelneDex.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && f.Visible).ToList())
                 {
-                    seen.Add(string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    // Mono's message box draws its text itself and keeps it in a field.
+                    object text = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f);
+                    seen.Add(text?.ToString() ?? string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
                     f.DialogResult = answer;
                     timer.Stop();
                 }
