@@ -3,6 +3,9 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all MONO_ENV_OPTIONS=--debug
+# A scratch HOME gives the tests a registry (Mono keeps it under $HOME/.mono) of their own.
+export NUGET_PACKAGES="${NUGET_PACKAGES:-$HOME/.nuget/packages}" DOTNET_CLI_HOME="${DOTNET_CLI_HOME:-$HOME}"
+export HOME="$(mktemp -d)"
 out=$(mktemp -d)
 xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" \
   dotnet test tests/VelneDex.Tests.csproj --logger "trx;LogFileName=results.trx" --results-directory "$out" 2>&1 | tail -40

@@ -63,7 +63,11 @@ internal class RtdClient
 		{
 			if (OKToConnect)
 			{
-				Type? type = Type.GetTypeFromProgID("ProphetX.RtdServer");
+				// A registry value may name the server's type, where no COM activation is had.
+				Microsoft.Win32.RegistryKey? pfkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\MINOZO\\VelneDex");
+				object? v = pfkey?.GetValue("RtdServer");
+				pfkey?.Close();
+				Type? type = v != null ? Type.GetType(v.ToString()) : Type.GetTypeFromProgID("ProphetX.RtdServer");
 				_rtdServer = (IRtdServer?)Activator.CreateInstance(type!);
 				// The server reports success by returning 1. After a successful connect,
 				// OKToConnect is cleared so no reconnect is attempted.
@@ -246,7 +250,7 @@ internal class RtdClient
 		// once.
 		_statusTimer.Interval = 1;
 		_statusTimer.Start();
-		StatusMonitor();
+		StatusMonitor?.Invoke();
 	}
 
 	/// <summary>
@@ -291,7 +295,7 @@ internal class RtdClient
 			if (_permStateChange)
 			{
 				UpdateLoginStatus();
-				StatusMonitor();
+				StatusMonitor?.Invoke();
 				_permStateChange = false;
 			}
 
@@ -305,14 +309,14 @@ internal class RtdClient
 			if (ex.ErrorCode != unchecked((int)0x8001010A)) // Any other problem causes a reset
 			{
 				ResetState();
-				StatusMonitor();
+				StatusMonitor?.Invoke();
 			}
 		}
 		catch (Exception ex) // Something has gone badly wrong with the server, so zero out the state
 		{
 			Logging.Log(string.Format("RtdClient.OnTimedStatusEvent: RTD server down - {0}", ex), Logging.Level.Information);
 			ResetState();
-			StatusMonitor();
+			StatusMonitor?.Invoke();
 		}
 
 		// The timer is restarted after every outcome, returning to the normal 2 s interval.
@@ -368,7 +372,7 @@ internal class RtdClient
 		}
 
 		if (bNeedsUpdate)
-			StatusMonitor();
+			StatusMonitor?.Invoke();
 	}
 
 	/// <summary>
@@ -390,7 +394,7 @@ internal class RtdClient
 		{
 			Logging.Log(string.Format("RtdClient.OnTimedRefreshEvent: RTD server down - {0}", ex), Logging.Level.Information);
 			ResetState();
-			StatusMonitor();
+			StatusMonitor?.Invoke();
 		}
 
 		_refreshTimer.Start();

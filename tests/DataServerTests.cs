@@ -1,0 +1,61 @@
+using Microsoft.Win32;
+using VelneDex.Utils;
+using Xunit;
+
+namespace VelneDex.Tests
+{
+    /// <summary>RtdClient connected to the data server replacement named by the registry setting.</summary>
+    public class DataServerTests
+    {
+        static DataServerTests()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
+                key.SetValue("RtdServer", typeof(Stubs.DataServer).AssemblyQualifiedName);
+            RtdClient.Instance.StartConnection();
+            for (int i = 0; i < 100 && RtdClient.Instance.GetFreshValue("INFO", "LOGIN") == null; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(2500);     // the client checks the permission 2 s after it connects
+        }
+
+        [Fact]
+        public void ConnectsButIsNotPermissioned()
+        {
+            Assert.Equal("demo", RtdClient.Instance.GetFreshValue("INFO", "USERNAME"));
+            Assert.False(RtdClient.Instance.IsAllRight);
+            Assert.False(RtdClient.Instance.IsRestartable);
+        }
+
+        [Fact]
+        public void InfoTopicsReachTheirReaders()
+        {
+            Assert.Equal("demo", EvvorioInfo.Instance.GetInfo("USERNAME"));
+            Assert.Equal("Int64", FidInfoStore.Instance.GetTypeString("Volume"));
+            Assert.Equal("Price", FidInfoStore.Instance.GetTypeString("Last"));
+            Assert.True(AppX.ValidFunc("RSI"));
+            Assert.False(AppX.ValidFunc("NUMFLD"));
+            Assert.EndsWith("/help/100", (string)RtdClient.Instance.GetValue(null, false, "INFO", "HELP", "XLADDIN", "100"));
+        }
+
+        [Fact]
+        public void WatchedQuoteUpdatesThroughRefreshData()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Stubs.DataServer).Assembly.CodeBase).LocalPath), "data", "quotes.csv");
+            string before = File.ReadAllText(file);
+            var seen = new List<object>();
+            TopicChangeCallback callback = (key, value) => { lock (seen) seen.Add(value); };
+            try
+            {
+                Assert.True(RtdClient.Instance.Watch(callback, true, "QUOTE", "NG@1", "Last"));
+                File.AppendAllText(file, "NG@1,Last,3.5\n");
+                for (int i = 0; i < 50 && !seen.Contains(3.5); i++)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                RtdClient.Instance.KillWatch(callback, "QUOTE", "NG@1", "Last");
+                File.WriteAllText(file, before);
+            }
+            Assert.Equal(new object[] { 3.412, 3.5 }, seen);
+        }
+    }
+}
