@@ -150,7 +150,7 @@ namespace VelneDex
             // Absolute column addresses on both sides, so the comment's cell and the table's cells
             // are compared on the same terms. A match means the comment is still where its table
             // is.
-            if (table?.GetCells()?.get_Address(ColumnAbsolute: true) == A1Cell)
+            if (table?.GetCells(0, 0, 0, 0)?.get_Address(ColumnAbsolute: true) == A1Cell)
                 return table;
 
             // The stray comment is cleared before cloning; the clone then sets its own comment on

@@ -6,7 +6,7 @@ using VelneDex.Utils;
 
 namespace VelneDex
 {
-    using RtdDelegate = RtdControl.RtdDelegate;
+    using VelneDex.Win;
 
     internal partial class UCFidPriceData : RtdControl
     {

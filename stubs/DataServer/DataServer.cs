@@ -88,8 +88,8 @@ namespace VelneDex.Stubs
             switch (a[0].ToUpperInvariant())
             {
                 case "QUOTE": return Quote(a[1], a[2]);
-                case "AIHIST":
-                case "RAWHIST": return LastBar(a[1], a[2], a[3]);
+                case "AIHIST": return LastBar(a[1], a[2], a[3], false);
+                case "RAWHIST": return LastBar(a[1], a[2], a[3], true);
                 case "INFO": return Info(a);
             }
             return "#N/A";
@@ -106,8 +106,8 @@ namespace VelneDex.Stubs
                 case "HELP": return Setting("HelpUrl") + a[3];
                 case "USERNAME": return Setting("User");
                 case "PRXPASSWORD": return Encode(Setting("Password"));
-                case "HISTDATES":
-                case "RAWHISTDATES": return HistDates(a);
+                case "HISTDATES": return HistDates(a, false);
+                case "RAWHISTDATES": return HistDates(a, true);
             }
             return "#N/A";
         }
@@ -134,10 +134,13 @@ namespace VelneDex.Stubs
             return v;
         }
 
-        /// <summary>Bars of a symbol: date, then Open, High, Low, Close, Volume, OpenInt.</summary>
-        private List<(double date, string[] vals)> Bars(string sym, string itvl, string comp)
+        /// <summary>
+        /// Bars of a symbol: date, then Open, High, Low, Close, Volume, OpenInt; the raw topics
+        /// read the forward-curve points.
+        /// </summary>
+        private List<(double date, string[] vals)> Bars(string sym, string itvl, string comp, bool raw)
         {
-            string file = itvl.ToUpperInvariant() == "MINUTE" ? "minute.csv" : "daily.csv";
+            string file = raw ? "curve.csv" : itvl.ToUpperInvariant() == "MINUTE" ? "minute.csv" : "daily.csv";
             var bars = new List<(double, string[])>();
             foreach (string line in File.ReadAllLines(Path.Combine(_dir, file)).Skip(1))
             {
@@ -153,9 +156,9 @@ namespace VelneDex.Stubs
             return bars.Where((b, i) => i % step == step - 1 || step == 1).OrderBy(b => b.Item1).ToList();
         }
 
-        private object LastBar(string sym, string itvl, string comp)
+        private object LastBar(string sym, string itvl, string comp, bool raw)
         {
-            var bars = Bars(sym, itvl, comp);
+            var bars = Bars(sym, itvl, comp, raw);
             return bars.Count == 0 ? (object)"#N/A" : bars.Last().date;
         }
 
@@ -165,13 +168,13 @@ namespace VelneDex.Stubs
         /// INFO, HISTDATES, symbol, interval, compression, begin, end, limit [, flag, fields]:
         /// the bars' dates from begin to end as oadate or oadate(v1_v2_…) for the fields asked.
         /// </summary>
-        private object HistDates(string[] a)
+        private object HistDates(string[] a, bool raw)
         {
             DateTime beg = DateTime.Parse(a[5], Inv), end = DateTime.Parse(a[6], Inv);
             if (beg > end) { DateTime t = beg; beg = end; end = t; }
             int limit = a.Length > 7 && int.TryParse(a[7], out int l) ? l : int.MaxValue;
             string[] fids = a.Length > 9 ? a[9].Split(',') : new string[0];
-            var items = Bars(a[2], a[3], a[4]).Where(b => b.date >= beg.ToOADate() && b.date <= end.ToOADate() + 0.99999).Take(limit)
+            var items = Bars(a[2], a[3], a[4], raw).Where(b => b.date >= beg.ToOADate() && b.date <= end.ToOADate() + 0.99999).Take(limit)
                 .Select(b => b.date.ToString("R", Inv) + (fids.Length == 0 ? "" :
                     "(" + string.Join("_", fids.Select(f => Array.IndexOf(Fields, f.Trim()) is int i && i >= 0 && i < b.vals.Length ? b.vals[i] : "")) + ")"));
             return string.Join(Inv.TextInfo.ListSeparator, items);

@@ -247,6 +247,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             cell.Formula = null; cell.Value = null;
             if (v is string s && s.StartsWith("=")) cell.Formula = s;
+            else if (v is string q && q.StartsWith("'")) cell.Value = q.Substring(1);
             else if (v is string t && cell.NumberFormat as string != "@" && double.TryParse(t, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) cell.Value = d;
             else if (v is int || v is long || v is float || v is decimal) cell.Value = Convert.ToDouble(v);
             else if (v is string e && e == "") cell.Value = null;
