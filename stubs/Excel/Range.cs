@@ -329,12 +329,10 @@ namespace Microsoft.Office.Interop.Excel
             foreach (var (r, c) in CellsOf()) Worksheet.CellMap.Remove((r, c));
             Application.OnSheetChange(this);
         }
-        public void ClearContents() { foreach (var (r, c) in CellsOf()) { Cell cell = Worksheet.Get(r, c); if (cell != null) { cell.Value = null; cell.Formula = null; } } }
 
         public FormatConditions FormatConditions => new FormatConditions(this);
         public void Merge(object Across = null) => Worksheet.Merged.Add((R1, C1, R2, C2));
         public void UnMerge() => Worksheet.Merged.RemoveAll(m => m.Item1 <= R2 && m.Item3 >= R1 && m.Item2 <= C2 && m.Item4 >= C1);
-        public dynamic MergeCells => Worksheet.Merged.Any(m => m.Item1 <= R1 && m.Item3 >= R2 && m.Item2 <= C1 && m.Item4 >= C2);
         public object AutoFit() => true;
         public object Group() { for (int r = R1; r <= R2; r++) Worksheet.GroupedRows.Add(r); return true; }
         public object Ungroup() { for (int r = R1; r <= R2; r++) Worksheet.GroupedRows.Remove(r); return true; }
