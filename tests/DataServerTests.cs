@@ -57,5 +57,26 @@ namespace VelneDex.Tests
             }
             Assert.Equal(new object[] { 3.412, 3.5 }, seen);
         }
+
+        [Fact]
+        public void PreviewFillsFromTheHistDatesReply()
+        {
+            var preview = new UCFidPriceData { Dock = System.Windows.Forms.DockStyle.Fill };
+            using (var form = new System.Windows.Forms.Form())
+            {
+                form.Controls.Add(preview);
+                form.Show();
+                preview.SetSymbol("NG@1");
+                var list = (System.Windows.Forms.ListView)preview.Controls.Find("PriceData", true)[0];
+                for (int i = 0; i < 100 && list.Items.Count == 0; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                Assert.Equal(new[] { "Date", "Close", "High", "Low", "Mid" }, list.Columns.Cast<System.Windows.Forms.ColumnHeader>().Select(c => c.Text));
+                var row = list.Items.Cast<System.Windows.Forms.ListViewItem>().Single(r => r.Text == "12/11/26");
+                Assert.Equal(new[] { "12/11/26", "2.909", "2.945", "2.88" }, row.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text));
+            }
+        }
     }
 }

@@ -1,4 +1,4 @@
-using VirtualListView;
+using static VelneDex.VirtualListView;
 
 namespace VelneDex.Utils;
 
