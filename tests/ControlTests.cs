@@ -7,11 +7,9 @@ namespace VelneDex.Tests
     /// <summary>The dialogs' building blocks, shown in a form as a dialog hosts them.</summary>
     public class ControlTests
     {
-        private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
+        private static T Find<T>(Control parent, string name) where T : Control => Host.Find<T>(parent, name);
 
-        private static void Press(Control c, Keys keys) =>
-            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(c, new object[] { new KeyEventArgs(keys) });
+        private static void Press(Control c, Keys keys) => Host.Raise(c, "OnKeyDown", new KeyEventArgs(keys));
 
         [Fact]
         public void FidListAddsMovesDeletesAndUndoes()

@@ -7,15 +7,7 @@ namespace VelneDex.Tests
     /// <summary>RtdClient connected to the data server replacement named by the registry setting.</summary>
     public class DataServerTests
     {
-        static DataServerTests()
-        {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
-                key.SetValue("RtdServer", typeof(Stubs.DataServer).AssemblyQualifiedName);
-            RtdClient.Instance.StartConnection();
-            for (int i = 0; i < 100 && RtdClient.Instance.GetFreshValue("INFO", "LOGIN") == null; i++)
-                Thread.Sleep(100);
-            Thread.Sleep(2500);     // the client checks the permission 2 s after it connects
-        }
+        static DataServerTests() => Host.ConnectDataServer();
 
         [Fact]
         public void ConnectsButIsNotPermissioned()

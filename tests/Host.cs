@@ -1,4 +1,6 @@
 using System.Windows.Forms;
+using Microsoft.Win32;
+using VelneDex.Utils;
 using Excel = Microsoft.Office.Interop.Excel;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -22,6 +24,38 @@ namespace VelneDex.Tests
             AppX.SetWB(wb);
             AppX.m_WBDict.Clear();
             return (Excel.Worksheet)wb.ActiveSheet;
+        }
+
+        private static bool s_connected;
+
+        /// <summary>Connects RtdClient to the data server replacement named by the registry setting.</summary>
+        internal static void ConnectDataServer()
+        {
+            if (s_connected)
+                return;
+            s_connected = true;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
+                key.SetValue("RtdServer", typeof(Stubs.DataServer).AssemblyQualifiedName);
+            RtdClient.Instance.StartConnection();
+            for (int i = 0; i < 100 && RtdClient.Instance.GetFreshValue("INFO", "LOGIN") == null; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(2500);     // the client checks the permission 2 s after it connects
+        }
+
+        internal static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
+
+        /// <summary>Raises a control's event as the user's mouse or keyboard would, through its On… method.</summary>
+        internal static void Raise(Control c, string onEvent, EventArgs e)
+        {
+            for (Type t = c.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(onEvent, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+                if (m != null)
+                {
+                    m.Invoke(c, new object[] { e });
+                    return;
+                }
+            }
         }
 
         /// <summary>Answers the next message box with the given button, as a user would.</summary>
