@@ -31,10 +31,32 @@ namespace VelneDex
             m_listView.Columns[1].Width = 200;
         }
 
+        /// <summary>
+        /// Raised when the user selects other rows.
+        /// </summary>
+        internal event EventHandler SelectionChanged;
+
+        internal List<SymListItem> Items {
+            get {
+                return m_listView.Data.Cast<SymListItem>().ToList();
+            }
+        }
+
+        internal List<SymListItem> SelectedItems {
+            get {
+                return m_listView.Selection.Select(i => (SymListItem)m_listView.Data[i]).ToList();
+            }
+        }
+
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         internal List<PxSym> Symbols {
             get {
-                return m_listView.Data.Cast<SymListItem>().Select(sli => sli.m_Baggage).ToList();
+                // Copies, each with its row's fields that are not dimmed.
+                return Items.Select(sli => {
+                    PxSym sym = sli.m_Baggage.Clone();
+                    sym.m_Fields = sli.m_Fields.Where(f => !f.m_bDim).Select(f => f.m_Baggage).ToList();
+                    return sym;
+                }).ToList();
             }
             set {
                 m_listView.Data.Clear();
@@ -44,16 +66,18 @@ namespace VelneDex
         }
 
         /// <summary>
-        /// Appends the symbols; with bUndoable each one can be taken back with Ctrl+Z.
+        /// Appends the symbols, each row with the symbol's fields; with bUndoable each one can be taken back with Ctrl+Z.
         /// </summary>
         internal void Add(List<PxSym> syms, bool bUndoable)
         {
             foreach (PxSym sym in syms) {
+                SymListItem item = new SymListItem(sym);
+                item.m_Fields = sym.m_Fields.Select(f => new UCFidList.FidListItem(f)).ToList();
                 if (bUndoable) {
-                    m_listView.Do(new VirtualListView.CAdd(new SymListItem(sym)));
+                    m_listView.Do(new VirtualListView.CAdd(item));
                 }
                 else {
-                    m_listView.Data.Add(new SymListItem(sym));
+                    m_listView.Data.Add(item);
                 }
             }
             m_listView.VirtualListSize = m_listView.Data.Count;
@@ -105,6 +129,8 @@ namespace VelneDex
             m_listView.UseCompatibleStateImageBehavior = false;
             m_listView.View = View.Details;
             m_listView.KeyDown += new KeyEventHandler(ProcessKeyDown);
+            m_listView.SelectedIndexChanged += (s, e) => SelectionChanged?.Invoke(this, e);
+            m_listView.VirtualItemsSelectionRangeChanged += (s, e) => SelectionChanged?.Invoke(this, e);
             //
             // groupBox1
             //

@@ -58,6 +58,49 @@ namespace VelneDex.Tests
             }
         }
 
+        private static Stubs.SymbolSearch s_search;
+
+        /// <summary>
+        /// Starts the symbol search replacement on a free local port, answering the given
+        /// password, and points the symbol panel at it.
+        /// </summary>
+        internal static Stubs.SymbolSearch StartSymbolSearch(string password = "demo-pass")
+        {
+            ConnectDataServer();
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            int free = ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            var server = new Stubs.SymbolSearch(free, "demo", password);
+            PointSearchAt(server);
+            return server;
+        }
+
+        private static void PointSearchAt(Stubs.SymbolSearch server)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
+                key.SetValue("SymbolSearchWS", server.Url);
+        }
+
+        /// <summary>Fills the next table dialog of type T as a user would, and closes it with the given button.</summary>
+        internal static void AnswerDialog<T>(Action<T> fill, DialogResult answer) where T : Form
+        {
+            if (s_search == null)
+                s_search = StartSymbolSearch();
+            PointSearchAt(s_search);
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Stop();
+                fill(form);
+                form.DialogResult = answer;
+            };
+            timer.Start();
+        }
+
         /// <summary>Answers the next message box with the given button, as a user would.</summary>
         internal static List<string> Answer(DialogResult answer)
         {

@@ -1,7 +1,4 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Xunit;
 
 namespace VelneDex.Tests
@@ -10,21 +7,14 @@ namespace VelneDex.Tests
     public class SymbolSearchTests : IParForm
     {
         private readonly List<PxSym> m_results = new List<PxSym>();
-        public void SymResList(List<PxSym> list) => m_results.AddRange(list);
-        public void SetDataPreview(bool b) { }
-        public void SetPreviewSym(string cs) { }
+        void IParForm.SymResList(List<PxSym> list) => m_results.AddRange(list);
+        void IParForm.SetDataPreview(bool b) { }
+        void IParForm.SetPreviewSym(string cs) { }
 
         /// <summary>The panel shown in a form, its top level loaded, with the service checking this password.</summary>
         private static (Form, Stubs.SymbolSearch) Open(SymbolSearchTests parForm, string password, out UCDrilldown2 panel)
         {
-            Host.ConnectDataServer();
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            int free = ((IPEndPoint)port.LocalEndpoint).Port;
-            port.Stop();
-            var server = new Stubs.SymbolSearch(free, "demo", password);
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
-                key.SetValue("SymbolSearchWS", server.Url);
+            Stubs.SymbolSearch server = Host.StartSymbolSearch(password);
             panel = new UCDrilldown2 { m_ParForm = parForm, Dock = DockStyle.Fill };
             var form = new Form { Size = new System.Drawing.Size(600, 400) };
             form.Controls.Add(panel);

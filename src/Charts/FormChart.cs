@@ -1,0 +1,27 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace VelneDex.Charts
+{
+    /// <summary>
+    /// The chart dialog: the history dialog with the chart type.
+    /// </summary>
+    internal class FormChart : FormHistory
+    {
+        private ComboBox m_comboChartType;
+
+        internal FormChart() : base(true, "Chart", "Chart")
+        {
+            m_comboChartType = new ComboBox { Name = "m_comboChartType", DropDownStyle = ComboBoxStyle.DropDownList, Size = new Size(140, 21) };
+            m_comboChartType.Items.AddRange(Array.ConvertAll(Enum.GetNames(typeof(ChartTypeEnum)), n => (object)n));
+            m_comboChartType.SelectedIndex = 0;
+            m_panelOptions.Controls.Add(m_comboChartType);
+        }
+
+        internal ChartTypeEnum ChartType {
+            get { return (ChartTypeEnum)m_comboChartType.SelectedIndex; }
+            set { m_comboChartType.SelectedIndex = (int)value; }
+        }
+    }
+}
