@@ -806,10 +806,9 @@ namespace VelneDex
             {
                 using (StreamWriter sw = new StreamWriter(path, false))
                 {
-                    // Counts are taken from the used range but cells are read from A1, so a used
-                    // range starting further in is shifted and partly missed.
-                    int rows = wSheet.UsedRange.Rows.Count;
-                    int cols = wSheet.UsedRange.Columns.Count;
+                    // Cells are read from A1 to the used range's last row and column.
+                    int rows = wSheet.UsedRange.Row + wSheet.UsedRange.Rows.Count - 1;
+                    int cols = wSheet.UsedRange.Column + wSheet.UsedRange.Columns.Count - 1;
 
 
                     for( int row = 1; row <= rows; row++)

@@ -16,6 +16,7 @@ namespace Microsoft.Office.Interop.Excel
     public delegate void AppEvents_WorkbookAfterSaveEventHandler(Workbook Wb, bool Success);
     public delegate void AppEvents_WorkbookBeforeCloseEventHandler(Workbook Wb, ref bool Cancel);
     public delegate void AppEvents_WorkbookDeactivateEventHandler(Workbook Wb);
+    public delegate void AppEvents_WorkbookActivateEventHandler(Workbook Wb);
     public delegate void AppEvents_WorkbookNewSheetEventHandler(Workbook Wb, object Sh);
     public delegate void AppEvents_SheetChangeEventHandler(object Sh, Range Target);
     public delegate void AppEvents_SheetBeforeDeleteEventHandler(object Sh);
@@ -86,6 +87,7 @@ namespace Microsoft.Office.Interop.Excel
         public event AppEvents_WorkbookAfterSaveEventHandler WorkbookAfterSave;
         public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
         public event AppEvents_WorkbookDeactivateEventHandler WorkbookDeactivate;
+        public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
         public event AppEvents_WorkbookNewSheetEventHandler WorkbookNewSheet;
         public event AppEvents_SheetChangeEventHandler SheetChange;
         public event AppEvents_SheetBeforeDeleteEventHandler SheetBeforeDelete;
@@ -96,6 +98,7 @@ namespace Microsoft.Office.Interop.Excel
         internal void OnWorkbookNewSheet(Workbook wb, Worksheet ws) { if (EnableEvents) WorkbookNewSheet?.Invoke(wb, ws); }
         internal void OnSheetBeforeDelete(Worksheet ws) { if (EnableEvents) SheetBeforeDelete?.Invoke(ws); }
         internal void OnWorkbookDeactivate(Workbook wb) { if (EnableEvents) WorkbookDeactivate?.Invoke(wb); }
+        internal void OnWorkbookActivate(Workbook wb) { if (EnableEvents) WorkbookActivate?.Invoke(wb); }
         internal void OnSheetChange(Range target) { if (EnableEvents) SheetChange?.Invoke(target.Worksheet, target); }
 
         internal bool OnWorkbookBeforeSave(Workbook wb, bool saveAsUI)
@@ -189,6 +192,7 @@ namespace Microsoft.Office.Interop.Excel
                 _app.OnWorkbookDeactivate(_app.ActiveWorkbook);
             _app.ActiveWorkbook = wb;
             _app.Selection = (wb.ActiveSheet as Worksheet)?.Range["A1"];
+            _app.OnWorkbookActivate(wb);
         }
 
         internal void Remove(Workbook wb)
@@ -198,6 +202,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 _app.OnWorkbookDeactivate(wb);
                 _app.ActiveWorkbook = _books.LastOrDefault();
+                if (_app.ActiveWorkbook != null) _app.OnWorkbookActivate(_app.ActiveWorkbook);
             }
         }
     }

@@ -12,6 +12,18 @@ namespace Microsoft.Office.Core
     public enum MsoTriState { msoTrue = -1, msoFalse = 0 }
     public enum MsoChartElementType { msoElementChartTitleAboveChart = 2 }
 
+    /// <summary>What an add-in hands Office for its ribbon: the ribbon XML, whose onAction names its callbacks.</summary>
+    public interface IRibbonExtensibility
+    {
+        string GetCustomUI(string RibbonID);
+    }
+
+    /// <summary>The ribbon control a callback is called for.</summary>
+    public interface IRibbonControl
+    {
+        string Id { get; }
+    }
+
     public class CustomXMLParts : IEnumerable
     {
         private readonly List<CustomXMLPart> _parts = new List<CustomXMLPart>();
