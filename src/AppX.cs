@@ -644,6 +644,8 @@ namespace VelneDex
                     Tab = new TableFwdCurve();
                 else if (tName == TableQuote.StaticTypeName)
                     Tab = new TableQuote();
+                else if (tName == Fuel.FuelTable.StaticTypeName)
+                    Tab = new Fuel.FuelTable();
 
                 Tab.LoadXml(n);
 

@@ -32,7 +32,7 @@ namespace VelneDex
 		/// </summary>
 		static public string ExtractName(string s)
 		{
-			Match m = Regex.Match(s, "(Px(Quote_|History_|Chart_|Q|H|C)[0-9]+)$");
+			Match m = Regex.Match(s, "(Px(Quote_|History_|Chart_|Q|H|C|F|R)[0-9]+)$");
 			if (!m.Success)
 				return null;
 			return m.Groups[1].ToString();
@@ -46,7 +46,8 @@ namespace VelneDex
 			{ { typeof(TableQuote), "PxQ" },
 			{ typeof(TableHistory), "PxH" },
 			{ typeof(Charts.ChartTable), "PxC" },
-			{ typeof(TableFwdCurve), "PxF" } };
+			{ typeof(TableFwdCurve), "PxF" },
+			{ typeof(Fuel.FuelTable), "PxR" } };
 
 		static Dictionary<string, int> _counters = new Dictionary<string, int>();
 		static double _lowestKey = 0;

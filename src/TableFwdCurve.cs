@@ -519,7 +519,7 @@ namespace VelneDex
 				rng = GetCell(nRow + 1, iCol);
 				sSymbol = HistRtdWrap(sRef, QT(""), "0", QT("Description"), "", false);
 				string sAll = "";
-				if (pxSym.sCnvrtText != "")
+				if (!string.IsNullOrEmpty(pxSym.sCnvrtText))
 					sAll += " (" + pxSym.sCnvrtText + ")";
 				if (pxSym.dUnitMult != 0)
 					sAll += " (" + pxSym.sUnitText + ")";

@@ -1126,7 +1126,7 @@ namespace VelneDex
 
                 sSymbol = HistRtdWrap(s, QT(""), "0", QT("Description"), "", false);
                 string sExtra = "";
-                if (pxSym.sCnvrtText != "")
+                if (!string.IsNullOrEmpty(pxSym.sCnvrtText))
                 {
                     sExtra = sExtra + " (" + pxSym.sCnvrtText + ")";
                 }

@@ -505,6 +505,8 @@ namespace VelneDex
                     ((Charts.ChartTable)curTableObj).UpdateTable(bForceNewCharts);
                 else if (GetType() == typeof(TableFwdCurve))
                     ((TableFwdCurve)curTableObj).UpdateTable(bForceNewCharts);
+                else if (GetType() == typeof(Fuel.FuelTable))
+                    ((Fuel.FuelTable)curTableObj).UpdateTable();
                 PxStyles.ApplyOffline(r);
             }
             catch (Exception e)

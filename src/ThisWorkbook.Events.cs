@@ -425,6 +425,10 @@ namespace VelneDex
             {
                 oDR = OpenFwdCurveDlg((TableFwdCurve)to, anchor);
             }
+            else if (to.GetType() == typeof(Fuel.FuelTable))
+            {
+                OpenFuelDlg((Fuel.FuelTable)to, anchor);
+            }
             // Only for a rebuilt control cell (xOldRng set): on Cancel the rebuilt table's name is
             // removed, and on OK the old named range is deleted, since the new table replaces it.
             if (xOldRng != null)
@@ -576,6 +580,7 @@ namespace VelneDex
             fHist.LoadFromReg("FwdCurve");
             if (hTab != null)
             {
+                fHist.Symbols = hTab.m_data.m_Syms;
                 CopyFwdCurveTableToForm(hTab, fHist);
             }
             DialogResult dlgResult = fHist.ShowDialogWithSearch(AppWindow);
@@ -692,7 +697,12 @@ namespace VelneDex
             FormFuel fFuel = new FormFuel();
             fFuel.LoadFromReg();
             if (fTab != null)
+            {
+                fFuel.Symbols = fTab.m_data.m_Syms;
+                fFuel.Fids = fTab.m_data.m_Fields;
                 fFuel.ByType = fTab.ByType;
+                fFuel.AddDeleteButton();
+            }
             DialogResult dlgResult = fFuel.ShowDialogWithSearch(AppWindow);     // Shows the "Fuel" dialog box
             if (dlgResult == DialogResult.No)      // "Delete" Button Hit
             {
@@ -710,6 +720,8 @@ namespace VelneDex
                 fTab1 = new Fuel.FuelTable(fTab);
             else
                 fTab1 = new Fuel.FuelTable(range, 1);
+            fTab1.m_data = new PxQuoteData(fFuel.Symbols, fFuel.Fids);
+            fTab1.ByType = fFuel.ByType;
             fTab1.Print("OnButtonFuel: ");
             if (fTab1.Update(fTab))
                 AppX.AddTable(fTab1);

@@ -112,7 +112,9 @@ namespace VelneDex.Tests
                 {
                     // Mono's message box draws its text itself and keeps it in a field.
                     object text = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f);
-                    seen.Add(text?.ToString() ?? string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    if (text == null)
+                        continue;
+                    seen.Add(text.ToString());
                     f.DialogResult = answer;
                     timer.Stop();
                 }

@@ -16,7 +16,11 @@ namespace VelneDex.Charts
         internal ChartTypeEnum ChartType;
         private ChartObj m_chartObj;
 
-        internal Excel.Range ChartArea => m_chartObj?.ChartArea;
+        /// <summary>
+        /// A table rebuilt from its control cell has no chart object yet: its area is the cell 15
+        /// rows above the anchor, from which ChartObj grows the area down to the table.
+        /// </summary>
+        internal Excel.Range ChartArea => m_chartObj?.ChartArea ?? m_anchor?.XlRange()?.Offset[-15, 0];
 
         internal ChartTable()
         {

@@ -13,6 +13,13 @@ namespace VelneDex.Fuel
     /// </summary>
     class FuelTable : TableObj
     {
+        internal static string StaticTypeName = "VelneDex.FuelTable";
+
+        internal override string TypeName()
+        {
+            return StaticTypeName;
+        }
+
         internal FuelTable()
         {
             FuelTableClear();
@@ -56,6 +63,7 @@ namespace VelneDex.Fuel
             m_data = null;
             m_nDesc = nDesc;
             m_nStat = 0;
+            Layout = "H";       // symbols across the top, fields down column 0
         }
         
         internal void FuelTableClear()

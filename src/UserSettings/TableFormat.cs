@@ -19,7 +19,7 @@ namespace VelneDex.UserSettings
     static readonly DateTime _longDateTime = DateTime.Parse("2044/12/24 23:44");
 
     /// <summary>
-    /// Only the four listed table types set _symbols; any other type leaves it null.
+    /// Only the five listed table types set _symbols; any other type leaves it null.
     /// </summary>
     public TableFormat(TableObj tableObj)
     {
@@ -45,6 +45,11 @@ namespace VelneDex.UserSettings
       {
         _symbols = ((TableFwdCurve)tableObj).m_data.m_Syms;
         _isQuotes = false;
+      }
+      else if (tableObj.GetType() == typeof(Fuel.FuelTable))
+      {
+        _symbols = ((Fuel.FuelTable)tableObj).m_data.m_Syms;
+        _isQuotes = true;
       }
     }
 
@@ -80,9 +85,9 @@ namespace VelneDex.UserSettings
       foreach (var ps in _symbols)
       {
         string sDescription = ps.sDescription;
-        if (ps.sCnvrtText!="")
+        if (!string.IsNullOrEmpty(ps.sCnvrtText))
           sDescription += " (" + ps.sCnvrtText + ")";
-        if (ps.sUnitText != "")
+        if (!string.IsNullOrEmpty(ps.sUnitText))
           sDescription += " (" + ps.sUnitText + ")";
         m_TableObj.GetCell(1, index).Value = sDescription;
         // Each symbol takes one column per field, and at least one, so the next description lands
