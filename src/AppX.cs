@@ -305,9 +305,10 @@ namespace VelneDex
         internal static void DeleteSheet(Worksheet ws)
         {
             string sWB = AppX.GetWBName();
-            // The sheet prefix has the form "[Book.xlsx]Sheet1", matching the start of an external
-            // address; a table is removed only if its anchor address begins with it.
-            string ssrc = "[" + sWB + "]" + ws.Name;
+            // The sheet prefix has the form "[Book.xlsx]Sheet1!", matching the start of an external
+            // address once the quotes around a sheet name with spaces are dropped; a table is
+            // removed only if its anchor address begins with it.
+            string ssrc = "[" + sWB + "]" + ws.Name + "!";
 
             Logging.Log(String.Format("DeleteSheet   WS: {0}", ssrc), Logging.Level.Information);
 
@@ -324,7 +325,7 @@ namespace VelneDex
 
                 // The fourth argument true requests an external address, which includes the
                 // workbook and sheet name compared above.
-                if( rng != null && rng.Address[true, true, XlReferenceStyle.xlA1, true, Type.Missing].IndexOf(ssrc) == 0 )
+                if( rng != null && rng.Address[true, true, XlReferenceStyle.xlA1, true, Type.Missing].TrimStart('\'').Replace("'!", "!").IndexOf(ssrc) == 0 )
                     bads.Add(to);
             }
 

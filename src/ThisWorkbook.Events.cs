@@ -143,14 +143,14 @@ namespace VelneDex
             if (cmntRange == null)
                 return null;
 
-            string A1Cell = cmntRange.get_Address(ColumnAbsolute: true);
+            string A1Cell = cmntRange.get_Address(ColumnAbsolute: true, External: true);
 
             TableObj table = AppX.GetTable(cmntRange);
 
-            // Absolute column addresses on both sides, so the comment's cell and the table's cells
-            // are compared on the same terms. A match means the comment is still where its table
-            // is.
-            if (table?.GetCells(0, 0, 0, 0)?.get_Address(ColumnAbsolute: true) == A1Cell)
+            // Absolute external addresses on both sides, so the comment's cell and the table's
+            // cells are compared on the same terms, workbook and sheet included. A match means the
+            // comment is still where its table is.
+            if (table?.GetCells(0, 0, 0, 0)?.get_Address(ColumnAbsolute: true, External: true) == A1Cell)
                 return table;
 
             // The stray comment is cleared before cloning; the clone then sets its own comment on

@@ -63,6 +63,18 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Activate() { Parent.ActiveSheet = this; Parent.Activate(); }
 
+        /// <summary>A copy of the sheet with its cells and comments, made active, as Move or Copy makes it; raises WorkbookNewSheet.</summary>
+        public void Copy(object Before = null, object After = null)
+        {
+            bool events = Application.EnableEvents;
+            Application.EnableEvents = false;
+            Worksheet copy = Parent.Worksheets.Add(Name + " (2)");
+            Range used = UsedRange;
+            used.Copy(new Range(copy, used.R1, used.C1));
+            Application.EnableEvents = events;
+            Application.OnWorkbookNewSheet(Parent, copy);
+        }
+
         /// <summary>Deletes the sheet: SheetBeforeDelete first, then names on it turn to #REF!.</summary>
         public void Delete()
         {

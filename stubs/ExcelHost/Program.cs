@@ -16,7 +16,7 @@ namespace VelneDex.Stubs
         private const string Help = @"Commands (cells as A1 addresses):
   new | open FILE | save | saveas FILE | close | quit
   select CELL | type CELL TEXT | copy CELL CELL | dblclick CELL | rightclick CELL
-  addsheet | delsheet NAME | sheet NAME | dump [FILE] | wait SECONDS
+  addsheet | copysheet NAME | delsheet NAME | sheet NAME | dump [FILE] | wait SECONDS
   ribbon Quotes|History|Forward Curve|Chart|Fuel
   answer Yes|No|OK|Cancel              the next message box's button
   dialog ok|cancel|delete [symbols=A,B] [fields=X,Y] [layout=H|V] [periods=N] [range=R] [charttype=T] [bytype=0|1]
@@ -113,6 +113,7 @@ namespace VelneDex.Stubs
                 case "dblclick": Console.WriteLine(s_app.DoubleClick(Cell(arg)) ? "(handled by the add-in)" : "(in-cell editing)"); break;
                 case "rightclick": Console.WriteLine(s_app.RightClick(Cell(arg)) ? "(handled by the add-in)" : "(context menu)"); break;
                 case "addsheet": Console.WriteLine(s_app.ActiveWorkbook.Worksheets.Add().Name); break;
+                case "copysheet": ((Excel.Worksheet)s_app.ActiveWorkbook.Worksheets[arg]).Copy(); Console.WriteLine(Sheet.Name); break;
                 case "delsheet": ((Excel.Worksheet)s_app.ActiveWorkbook.Worksheets[arg]).Delete(); break;
                 case "sheet": ((Excel.Worksheet)s_app.ActiveWorkbook.Worksheets[arg]).Activate(); break;
                 case "dump":
