@@ -16,13 +16,15 @@ namespace VelneDex.Stubs
         private const string Help = @"Commands (cells as A1 addresses):
   new | open FILE | save | saveas FILE | close | quit
   select CELL | type CELL TEXT | copy CELL CELL | dblclick CELL | rightclick CELL
-  addsheet | copysheet NAME | delsheet NAME | sheet NAME | dump [FILE] | wait SECONDS
+  addsheet | copysheet NAME | delsheet NAME | sheet NAME | dump [FILE] | wait SECONDS | log
   ribbon Quotes|History|Forward Curve|Chart|Fuel
   answer Yes|No|OK|Cancel              the next message box's button
   dialog ok|cancel|delete [symbols=A,B] [fields=X,Y] [layout=H|V] [periods=N] [range=R] [charttype=T] [bytype=0|1]
                                        the next table dialog's answer";
 
         private static Excel.Application s_app;
+        private static string s_log;
+        private static int s_logShown;
         private static Dictionary<string, string> s_ribbon;
         private static readonly Queue<DialogResult> s_answers = new Queue<DialogResult>();
         private static readonly Queue<string[]> s_dialogs = new Queue<string[]>();
@@ -43,6 +45,12 @@ namespace VelneDex.Stubs
             int free = ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
             port.Stop();
             var search = new SymbolSearch(free, server["User"], server["Password"]);
+            // The add-in's log goes under the base folder, in System/VelneDex.log.
+            string baseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "MINOZO");
+            Directory.CreateDirectory(Path.Combine(baseDir, "System"));
+            s_log = Path.Combine(baseDir, "System", "VelneDex.log");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO"))
+                key.SetValue("MINOZOBaseDir", baseDir);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
             {
                 key.SetValue("RtdServer", typeof(DataServer).AssemblyQualifiedName);
@@ -131,6 +139,13 @@ namespace VelneDex.Stubs
                     break;
                 case "ribbon":
                     ribbon.GetType().GetMethod(s_ribbon[arg]).Invoke(ribbon, new object[] { new RibbonControl(arg) });
+                    break;
+                case "log":
+                    // The add-in's log lines written since the last "log".
+                    string[] lines = File.Exists(s_log) ? File.ReadAllLines(s_log) : new string[0];
+                    foreach (string logLine in lines.Skip(s_logShown).Where(l => l != ""))
+                        Console.WriteLine(logLine);
+                    s_logShown = lines.Length;
                     break;
                 case "answer": s_answers.Enqueue((DialogResult)Enum.Parse(typeof(DialogResult), arg, true)); break;
                 case "dialog": s_dialogs.Enqueue(arg.Split(' ')); break;
