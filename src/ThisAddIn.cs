@@ -21,7 +21,6 @@ namespace VelneDex
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
         {
-            EvvorioEvents.m_timer.Stop();
             RtdClient.Instance.Close();
         }
 

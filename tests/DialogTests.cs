@@ -7,15 +7,12 @@ namespace VelneDex.Tests
     /// <summary>The table dialogs answered as a user would, behind the permission check.</summary>
     public class DialogTests
     {
-        private static List<PxSym> Syms(params string[] names) =>
-            names.Select(n => new PxSym(n) { sDescription = n + " front month", m_Fields = new List<PxField> { new PxField("Close", "", "", "Price") } }).ToList();
-
         [Fact]
         public void QuoteDialogBuildsItsTableAndDeleteRemovesIt()
         {
             Excel.Worksheet ws = Host.NewWorkbook();
             var events = new EvvorioEvents();
-            Host.AnswerDialog<FormQuote>(f => { f.Symbols = Syms("CL@1", "NG@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
+            Host.AnswerDialog<FormQuote>(f => { f.Symbols = Host.Syms("CL@1", "NG@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
             Assert.Equal(DialogResult.OK, events.OpenQuoteDlg(null, ws.Range["B2"]));
             Assert.Equal("CL@1", ws.Range["B3"].Formula);
             Assert.Equal("NG@1", ws.Range["B4"].Formula);
@@ -33,16 +30,16 @@ namespace VelneDex.Tests
         {
             Excel.Worksheet ws = Host.NewWorkbook();
             var events = new EvvorioEvents();
-            Host.AnswerDialog<FormHistory>(f => { f.Symbols = Syms("CL@1"); f.Periods = 5; }, DialogResult.OK);
+            Host.AnswerDialog<FormHistory>(f => { f.Symbols = Host.Syms("CL@1"); f.Periods = 5; }, DialogResult.OK);
             events.OpenHistDlg(null, ws.Range["B2"]);
             Assert.IsType<TableHistory>(AppX.GetTable(ws.Range["B2"]));
             Assert.Equal("CL@1", ws.Range["B3"].Formula);
 
-            Host.AnswerDialog<FormFwdCurve>(f => f.Symbols = Syms("NG@1"), DialogResult.OK);
+            Host.AnswerDialog<FormFwdCurve>(f => f.Symbols = Host.Syms("NG@1"), DialogResult.OK);
             events.OpenFwdCurveDlg(null, ws.Range["B10"]);
             Assert.IsType<TableFwdCurve>(AppX.GetTable(ws.Range["B10"]));
 
-            Host.AnswerDialog<Charts.FormChart>(f => { f.Symbols = Syms("CL@1"); f.ChartType = ChartTypeEnum.Line; }, DialogResult.OK);
+            Host.AnswerDialog<Charts.FormChart>(f => { f.Symbols = Host.Syms("CL@1"); f.ChartType = ChartTypeEnum.Line; }, DialogResult.OK);
             events.OpenChartDlg(null, ws.Range["B30"]);
             Assert.Single(ws.Shapes.Cast<object>());
         }

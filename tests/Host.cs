@@ -42,6 +42,10 @@ namespace VelneDex.Tests
             Thread.Sleep(2500);     // the client checks the permission 2 s after it connects
         }
 
+        /// <summary>Symbols as the search hands them over, each with the Close field.</summary>
+        internal static List<PxSym> Syms(params string[] names) =>
+            names.Select(n => new PxSym(n) { sDescription = n + " front month", m_Fields = new List<PxField> { new PxField("Close", "", "", "Price") } }).ToList();
+
         internal static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
 
         /// <summary>Raises a control's event as the user's mouse or keyboard would, through its On… method.</summary>

@@ -8,15 +8,12 @@ namespace VelneDex.Tests
     /// <summary>The table jobs past the create path: fuel tables, modify, break and rebuild.</summary>
     public class TableJobTests
     {
-        private static List<PxSym> Syms(params string[] names) =>
-            names.Select(n => new PxSym(n) { sDescription = n + " front month", m_Fields = new List<PxField> { new PxField("Close", "", "", "Price") } }).ToList();
-
         [Fact]
         public void FuelDialogBuildsItsTableAndModifiesIt()
         {
             Excel.Worksheet ws = Host.NewWorkbook();
             var events = new EvvorioEvents();
-            Host.AnswerDialog<FormFuel>(f => { f.Symbols = Syms("RACK.CHI.ULSD"); f.Fids = new List<PxField> { new PxField("ProductName"), new PxField("Last") }; }, DialogResult.OK);
+            Host.AnswerDialog<FormFuel>(f => { f.Symbols = Host.Syms("RACK.CHI.ULSD"); f.Fids = new List<PxField> { new PxField("ProductName"), new PxField("Last") }; }, DialogResult.OK);
             events.OpenFuelDlg(null, ws.Range["B2"]);
             Assert.StartsWith("=\"Fuel\"&IF(IFERROR(RTD(", (string)ws.Range["B2"].Formula);
             Assert.Equal("RACK.CHI.ULSD", ws.Range["C2"].Formula);
@@ -28,7 +25,7 @@ namespace VelneDex.Tests
             Host.AnswerDialog<FormFuel>(f =>                    // the double-click path, behind the permission check
             {
                 Assert.Equal(new[] { "ProductName", "Last" }, f.Fids.Select(x => x.FidName));
-                f.Symbols = f.Symbols.Concat(Syms("RACK.CHI.UNL")).ToList();
+                f.Symbols = f.Symbols.Concat(Host.Syms("RACK.CHI.UNL")).ToList();
             }, DialogResult.OK);
             events.OpenTableDlg(table, null, null);
             Assert.Equal("RACK.CHI.UNL", ws.Range["D2"].Formula);
@@ -40,7 +37,7 @@ namespace VelneDex.Tests
         {
             Excel.Worksheet ws = Host.NewWorkbook();
             var events = new EvvorioEvents();
-            Host.AnswerDialog<FormFwdCurve>(f => f.Symbols = Syms("NG@1"), DialogResult.OK);
+            Host.AnswerDialog<FormFwdCurve>(f => f.Symbols = Host.Syms("NG@1"), DialogResult.OK);
             events.OpenFwdCurveDlg(null, ws.Range["B2"]);
             var seen = new List<string>();
             Host.AnswerDialog<FormFwdCurve>(f => seen.AddRange(f.Symbols.Select(s => s.Symbol)), DialogResult.Cancel);
@@ -58,9 +55,9 @@ namespace VelneDex.Tests
                 key.SetValue("BreakCtrlCell", 1);
             try
             {
-                Host.AnswerDialog<FormQuote>(f => { f.Symbols = Syms("CL@1", "NG@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
+                Host.AnswerDialog<FormQuote>(f => { f.Symbols = Host.Syms("CL@1", "NG@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
                 events.OpenQuoteDlg(null, ws.Range["B2"]);
-                Host.AnswerDialog<Charts.FormChart>(f => f.Symbols = Syms("CL@1"), DialogResult.OK);
+                Host.AnswerDialog<Charts.FormChart>(f => f.Symbols = Host.Syms("CL@1"), DialogResult.OK);
                 events.OpenChartDlg(null, ws.Range["H2"]);
 
                 foreach (string anchor in new[] { "B2", "H17" })

@@ -8,9 +8,6 @@ namespace VelneDex.Tests
     /// <summary>A workbook's life through the add-in's own handlers, hooked to the Excel stand-in.</summary>
     public class WorkbookTests
     {
-        private static List<PxSym> Syms(params string[] names) =>
-            names.Select(n => new PxSym(n) { sDescription = n + " front month", m_Fields = new List<PxField> { new PxField("Close", "", "", "Price") } }).ToList();
-
         private static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
         private static (Excel.Worksheet, EvvorioEvents) Hooked()
@@ -23,7 +20,7 @@ namespace VelneDex.Tests
 
         private static void Quote(EvvorioEvents events, Excel.Range at)
         {
-            Host.AnswerDialog<FormQuote>(f => { f.Symbols = Syms("CL@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
+            Host.AnswerDialog<FormQuote>(f => { f.Symbols = Host.Syms("CL@1"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
             events.OpenQuoteDlg(null, at);
         }
 
@@ -52,13 +49,13 @@ namespace VelneDex.Tests
         {
             var (ws, events) = Hooked();
             Quote(events, ws.Range["B2"]);
-            Host.AnswerDialog<FormHistory>(f => { f.Symbols = Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
+            Host.AnswerDialog<FormHistory>(f => { f.Symbols = Host.Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
             events.OpenHistDlg(null, ws.Range["B6"]);
-            Host.AnswerDialog<FormFwdCurve>(f => { f.Symbols = Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
+            Host.AnswerDialog<FormFwdCurve>(f => { f.Symbols = Host.Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
             events.OpenFwdCurveDlg(null, ws.Range["B10"]);
-            Host.AnswerDialog<Charts.FormChart>(f => { f.Symbols = Syms("CL@1"); f.Periods = 2; }, DialogResult.OK);
+            Host.AnswerDialog<Charts.FormChart>(f => { f.Symbols = Host.Syms("CL@1"); f.Periods = 2; }, DialogResult.OK);
             events.OpenChartDlg(null, ws.Range["B14"]);
-            Host.AnswerDialog<FormFuel>(f => { f.Symbols = Syms("RACK.CHI.ULSD"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
+            Host.AnswerDialog<FormFuel>(f => { f.Symbols = Host.Syms("RACK.CHI.ULSD"); f.Fids = new List<PxField> { new PxField("Last") }; }, DialogResult.OK);
             events.OpenFuelDlg(null, ws.Range["L2"]);
             string file = TempFile();
             ws.Parent.SaveAs(file);
@@ -95,7 +92,7 @@ namespace VelneDex.Tests
         public void CopiesOfAnAnchorOrItsSheetCloneTheTableAndDeletingASheetDropsItsTables()
         {
             var (ws, events) = Hooked();
-            Host.AnswerDialog<FormFwdCurve>(f => { f.Symbols = Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
+            Host.AnswerDialog<FormFwdCurve>(f => { f.Symbols = Host.Syms("NG@1"); f.Periods = 2; }, DialogResult.OK);
             events.OpenFwdCurveDlg(null, ws.Range["B2"]);
             string name = AppX.GetTable(ws.Range["B2"]).m_anchor.Name;
 
@@ -124,7 +121,7 @@ namespace VelneDex.Tests
             DateTime start = new DateTime(2026, 12, 8);
             Host.AnswerDialog<FormHistory>(f =>
             {
-                f.Symbols = Syms("NG@1");
+                f.Symbols = Host.Syms("NG@1");
                 f.RangeSelection = RangeEnum.ExpandingRange;
                 f.Order = UCInterval.OrderEnum.OldestFirst;
                 f.DateTimeList = new List<double> { start.ToOADate() };
