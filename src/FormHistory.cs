@@ -9,8 +9,8 @@ namespace VelneDex
     /// <summary>
     /// The history table dialog: symbols, each with its own history fields, the interval
     /// settings, and the average and standard deviation rows. The field list shows the fields
-    /// of the selected symbols; a change to it goes to those symbols, and new symbols take the
-    /// fields it shows.
+    /// of the selected symbols; a change to it goes to those symbols (all of them when none is
+    /// selected), and new symbols take the fields it shows.
     /// </summary>
     internal class FormHistory : FormTable, IFidConsumer
     {
@@ -119,9 +119,13 @@ namespace VelneDex
             base.SymResList(list);
         }
 
+        /// <summary>
+        /// The change goes to the selected symbols, or to all of them when none is selected.
+        /// </summary>
         public void FidsChanged()
         {
-            foreach (Utils.SymListItem item in m_symList.SelectedItems) {
+            List<Utils.SymListItem> items = m_symList.SelectedItems;
+            foreach (Utils.SymListItem item in items.Count > 0 ? items : m_symList.Items) {
                 item.m_Fields = m_fidList.ApplyChanges(item.m_Fields);
             }
         }

@@ -76,5 +76,25 @@ namespace VelneDex.Tests
             list.Add(new List<PxSym> { new PxSym("CL@1", null, null, null, null, null, null, null, null, null, 0, null) }, true);
             Assert.Equal(new[] { "NG@1", "CL@1" }, list.Symbols.Select(s => s.Symbol));
         }
+
+        [Fact]
+        public void HistoryFieldsGoToTheSelectedSymbolsOrAllOfThem()
+        {
+            using (var form = new FormHistory(true))
+            {
+                form.Symbols = Host.Syms("CL@1", "NG@1");
+                form.Show();
+                var fids = Find<UCFidList>(form, "m_fidList");
+                var symbols = Find<VirtualListView>(Find<UCSymList>(form, "m_symList"), "m_listView");
+
+                fids.OnNewFid(fids.FidForm.FromString("High"));            // nothing selected: every symbol
+                symbols.SelectIndex(1);
+                Assert.Equal(new[] { "Close", "High" }, fids.FidStrings);
+                Find<VirtualListView>(fids, "m_listView").SelectIndex(0);
+                Find<Button>(fids, "m_buttonDelete").PerformClick();       // NG@1 alone loses Close
+
+                Assert.Equal(new[] { "CL@1: Close,High", "NG@1: High" }, form.Symbols.Select(s => s.Symbol + ": " + string.Join(",", s.m_Fields.Select(f => f.FidName))));
+            }
+        }
     }
 }

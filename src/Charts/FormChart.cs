@@ -13,10 +13,12 @@ namespace VelneDex.Charts
 
         internal FormChart() : base(true, "Chart", "Chart")
         {
-            m_comboChartType = new ComboBox { Name = "m_comboChartType", DropDownStyle = ComboBoxStyle.DropDownList, Size = new Size(140, 21) };
+            m_comboChartType = new ComboBox { Name = "m_comboChartType", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(10, 20), Size = new Size(130, 21) };
             m_comboChartType.Items.AddRange(Array.ConvertAll(Enum.GetNames(typeof(ChartTypeEnum)), n => (object)n));
             m_comboChartType.SelectedIndex = 0;
-            m_panelOptions.Controls.Add(m_comboChartType);
+            GroupBox group = new GroupBox { Name = "m_groupChartType", Text = "Chart Type", Size = new Size(150, 55) };
+            group.Controls.Add(m_comboChartType);
+            m_panelOptions.Controls.Add(group);
         }
 
         internal ChartTypeEnum ChartType {
