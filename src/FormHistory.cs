@@ -75,8 +75,7 @@ namespace VelneDex
             set {
                 base.Symbols = value;
                 if (value.Count > 0) {
-                    m_fidList.Clear();
-                    m_fidList.Aggregate(m_symList.Items[0].m_Fields.Select(f => f.Clone()).ToList());
+                    ShowFieldsOf(m_symList.Items.Take(1).ToList());
                 }
             }
         }
@@ -134,10 +133,18 @@ namespace VelneDex
         {
             List<Utils.SymListItem> selected = m_symList.SelectedItems;
             if (selected.Count > 0) {
-                m_fidList.Clear();
-                foreach (Utils.SymListItem item in selected) {
-                    m_fidList.Aggregate(item.m_Fields.Select(f => f.Clone()).ToList());
-                }
+                ShowFieldsOf(selected);
+            }
+        }
+
+        /// <summary>
+        /// The field list shows the given symbols' fields, dimming those they do not share.
+        /// </summary>
+        private void ShowFieldsOf(List<Utils.SymListItem> items)
+        {
+            m_fidList.Clear();
+            foreach (Utils.SymListItem item in items) {
+                m_fidList.Aggregate(item.m_Fields.Select(f => f.Clone()).ToList());
             }
         }
     }

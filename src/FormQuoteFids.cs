@@ -36,12 +36,7 @@ namespace VelneDex
 
         public PxField FromString(string strName)
         {
-            PxField field = new PxField(strName);
-            string dType = Utils.FidInfoStore.Instance.GetTypeString(strName);
-            if (dType != null) {
-                field.DataType = dType;
-            }
-            return field;
+            return new TableQuote().FldFromString(strName);
         }
 
         public bool ValidateFidName(string strName)
