@@ -23,6 +23,7 @@ namespace VelneDex.Stubs
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _user, _password;
         private readonly List<Sym> _syms = new List<Sym>();
+        private readonly Thread _server;
 
         /// <summary>Serves at http://127.0.0.1:port/ to the given user and password only.</summary>
         public SymbolSearch(int port, string user, string password)
@@ -42,12 +43,18 @@ namespace VelneDex.Stubs
             Url = "http://127.0.0.1:" + port + "/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            _server = new Thread(Serve) { IsBackground = true };
+            _server.Start();
         }
 
         public string Url { get; }
 
-        public void Dispose() => _listener.Close();
+        /// <summary>Stops listening and lets the serving thread end before the process does.</summary>
+        public void Dispose()
+        {
+            _listener.Close();
+            _server.Join(2000);
+        }
 
         private void Serve()
         {
