@@ -118,7 +118,9 @@ namespace VelneDex.Tests
         {
             var (ws, events) = Hooked();
             Host.ConnectDataServer();
-            DateTime start = new DateTime(2026, 12, 8);
+            // The newest bar's date, as the add-in asks the server for it, and the three days before it.
+            double last = (double)RtdClient.Instance.GetValue(null, false, "AIHIST", "NG@1", "DAILY", "1", "", "0", "DATETIME", "XD");
+            DateTime start = DateTime.FromOADate(last - 3);
             Host.AnswerDialog<FormHistory>(f =>
             {
                 f.Symbols = Host.Syms("NG@1");
@@ -131,8 +133,9 @@ namespace VelneDex.Tests
             Assert.Equal(new List<double> { start.ToOADate() }, table.m_interval.m_dDateList);
 
             // The HISTDATES reply, handed to the table as its RTD callback would.
-            object reply = RtdClient.Instance.GetValue(null, false, "INFO", "HISTDATES", "NG@1", "DAILY", "1", "2026-12-8", "2026-12-11", "100", "0");
-            Assert.Equal("46364,46365,46366,46367", reply);
+            object reply = RtdClient.Instance.GetValue(null, false, "INFO", "HISTDATES", "NG@1", "DAILY", "1",
+                start.ToString("yyyy-M-d"), DateTime.FromOADate(last).ToString("yyyy-M-d"), "100", "0");
+            Assert.Equal(string.Join(",", Enumerable.Range(0, 4).Select(i => last - 3 + i)), reply);
             typeof(TableHistory).GetMethod("OnTopicChangeList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(table, new object[] { null, reply });
             Assert.False(EvvorioEvents.WaitingToExpand.IsEmpty);
@@ -142,7 +145,7 @@ namespace VelneDex.Tests
                 Thread.Sleep(50);
             }
             Assert.Equal(4, table.m_interval.m_dDateList.Count);
-            Assert.Equal("46367", ws.Range["H2"].Formula);                  // the dates run across in the vertical layout
+            Assert.Equal(last.ToString(), ws.Range["H2"].Formula);   // the dates run across in the vertical layout
             Assert.Matches("\"AIHIST\", \\$B3, .*H\\$2", (string)ws.Range["H3"].Formula);
         }
     }

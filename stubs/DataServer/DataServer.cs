@@ -1,6 +1,9 @@
 // Stand-in for the market-data RTD server, which is not here: a small working replacement that
 // answers every topic the add-in asks from the files in data/ beside this assembly, and tells the
 // add-in of changed values (UpdateNotify, then RefreshData) when those files change.
+// Every bar's date read from daily.csv, minute.csv and curve.csv moves forward by whole weeks: the
+// fewest that bring the newest daily bar into the 7 days before today, none while it is already
+// there; weekdays and the gaps between bars stay as in the files.
 // XLAPERMSTATE is the licence check: this server always answers 0, not permissioned.
 using System.Globalization;
 using System.Security.Cryptography;
@@ -142,11 +145,12 @@ namespace VelneDex.Stubs
         {
             string file = raw ? "curve.csv" : itvl.ToUpperInvariant() == "MINUTE" ? "minute.csv" : "daily.csv";
             var bars = new List<(double, string[])>();
+            int shift = Shift();
             foreach (string line in File.ReadAllLines(Path.Combine(_dir, file)).Skip(1))
             {
                 string[] f = line.Split(',');
                 if (f[0] == sym)
-                    bars.Add((DateTime.Parse(f[1], Inv).ToOADate(), f.Skip(2).ToArray()));
+                    bars.Add((DateTime.Parse(f[1], Inv).AddDays(shift).ToOADate(), f.Skip(2).ToArray()));
             }
             int step = Math.Max(1, int.TryParse(comp, out int n) ? n : 1);
             string unit = itvl.ToUpperInvariant();
@@ -154,6 +158,15 @@ namespace VelneDex.Stubs
                 return bars.GroupBy(b => unit == "WEEKLY" ? (int)(b.Item1 - 2) / 7 : DateTime.FromOADate(b.Item1).Year * 12 + DateTime.FromOADate(b.Item1).Month)
                            .Select(g => g.Last()).ToList();
             return bars.Where((b, i) => i % step == step - 1 || step == 1).OrderBy(b => b.Item1).ToList();
+        }
+
+        /// <summary>Days every bar moves forward: the whole weeks that bring the newest daily bar within 7 days of today.</summary>
+        private int Shift()
+        {
+            DateTime newest = File.ReadAllLines(Path.Combine(_dir, "daily.csv")).Skip(1).Select(l => l.Split(','))
+                .Where(f => f.Length > 1).Max(f => DateTime.Parse(f[1], Inv)).Date;
+            int late = (DateTime.Today - newest).Days - 7;
+            return late <= 0 ? 0 : (late + 6) / 7 * 7;
         }
 
         private object LastBar(string sym, string itvl, string comp, bool raw)
