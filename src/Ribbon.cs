@@ -8,7 +8,7 @@ namespace VelneDex
 {
     /// <summary>
     /// The ribbon (Ribbon.xml): each button opens its dialog for a new table at the selected
-    /// cell, once the permission check passes.
+    /// cell, once the permission check passes; Help opens the add-in's help page.
     /// </summary>
     [ComVisible(true)]
     public class Ribbon : Office.IRibbonExtensibility
@@ -26,6 +26,7 @@ namespace VelneDex
         public void OnButtonFwdCurve(Office.IRibbonControl control) => NewTable(range => AppX.m_PE.OpenFwdCurveDlg(null, range));
         public void OnButtonChart(Office.IRibbonControl control) => NewTable(range => AppX.m_PE.OpenChartDlg(null, range));
         public void OnButtonFuel(Office.IRibbonControl control) => NewTable(range => AppX.m_PE.OpenFuelDlg(null, range));
+        public void OnButtonHelp(Office.IRibbonControl control) => System.Diagnostics.Process.Start(Utils.EvvorioInfo.Instance.GetHelpUrl());
 
         private static void NewTable(Action<Excel.Range> open)
         {

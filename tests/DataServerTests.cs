@@ -29,6 +29,14 @@ namespace VelneDex.Tests
         }
 
         [Fact]
+        public void HelpUrlComesFromTheServerAndIsKeptForWhenItIsAway()
+        {
+            string url = EvvorioInfo.Instance.GetHelpUrl();
+            Assert.EndsWith("/help/100", url);
+            Assert.Equal(url, new RegUser().GetVal("Info", "HelpUrl")[0]);
+        }
+
+        [Fact]
         public void WatchedQuoteUpdatesThroughRefreshData()
         {
             string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Stubs.DataServer).Assembly.CodeBase).LocalPath), "data", "quotes.csv");

@@ -17,7 +17,7 @@ namespace VelneDex.Stubs
   new | open FILE | save | saveas FILE | close | quit
   select CELL | type CELL TEXT | copy CELL CELL | dblclick CELL | rightclick CELL
   addsheet | copysheet NAME | delsheet NAME | sheet NAME | dump [FILE] | wait SECONDS | log
-  ribbon Quotes|History|Forward Curve|Chart|Fuel
+  ribbon Quotes|History|Forward Curve|Chart|Fuel|Help
   answer Yes|No|OK|Cancel              the next message box's button
   dialog ok|cancel|delete [symbols=A,B] [fields=X,Y] [layout=H|V] [periods=N] [range=R] [charttype=T] [bytype=0|1]
                                        the next table dialog's answer";
@@ -77,7 +77,7 @@ namespace VelneDex.Stubs
                 if (line == "quit")
                     break;
                 try { Run(line, ribbon); }
-                catch (Exception ex) { Console.WriteLine("error: " + ex.Message); }
+                catch (Exception ex) { Console.WriteLine("error: " + (ex is System.Reflection.TargetInvocationException ? ex.InnerException : ex).Message); }
                 Application.DoEvents();
             }
             addIn.Unload();
