@@ -74,8 +74,7 @@ namespace VelneDex.Tests
                     Thread.Sleep(50);
                 }
                 Assert.Equal(new[] { "Date", "Close", "High", "Low", "Mid" }, list.Columns.Cast<System.Windows.Forms.ColumnHeader>().Select(c => c.Text));
-                // The newest bar's date, as the add-in asks the server for it.
-                double last = (double)RtdClient.Instance.GetValue(null, false, "AIHIST", "NG@1", "DAILY", "1", "", "0", "DATETIME", "XD");
+                double last = Host.NewestBar("NG@1");
                 string day = DateTime.FromOADate(last).ToString("M/d/yy");
                 var row = list.Items.Cast<System.Windows.Forms.ListViewItem>().Single(r => r.Text == day);
                 Assert.Equal(new[] { day, "2.909", "2.945", "2.88" }, row.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text));

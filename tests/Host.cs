@@ -46,6 +46,10 @@ namespace VelneDex.Tests
         internal static List<PxSym> Syms(params string[] names) =>
             names.Select(n => new PxSym(n) { sDescription = n + " front month", m_Fields = new List<PxField> { new PxField("Close", "", "", "Price") } }).ToList();
 
+        /// <summary>The date of a symbol's newest daily bar, asked as TableHistory asks it.</summary>
+        internal static double NewestBar(string sym) =>
+            (double)RtdClient.Instance.GetValue(null, false, "AIHIST", sym, "DAILY", "1", "", "0", "DATETIME", "XD");
+
         internal static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
 
         /// <summary>Raises a control's event as the user's mouse or keyboard would, through its On… method.</summary>

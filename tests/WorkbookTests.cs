@@ -118,8 +118,8 @@ namespace VelneDex.Tests
         {
             var (ws, events) = Hooked();
             Host.ConnectDataServer();
-            // The newest bar's date, as the add-in asks the server for it, and the three days before it.
-            double last = (double)RtdClient.Instance.GetValue(null, false, "AIHIST", "NG@1", "DAILY", "1", "", "0", "DATETIME", "XD");
+            // The newest bar and the three days before it.
+            double last = Host.NewestBar("NG@1");
             DateTime start = DateTime.FromOADate(last - 3);
             Host.AnswerDialog<FormHistory>(f =>
             {
