@@ -439,9 +439,8 @@ namespace VelneDex
       int nFids = FidCnt();
       for (int i = 0; i < nFids; i++)
       {
-        // Field names start at row 2, which matches the layout only when m_nDesc is 1; with no
-        // description row this skips a row relative to FindFlds, which starts at 1 + m_nDesc.
-        rng = GetCell(i + 2, 0);
+        // Field names start below the symbol row and any description row, as FindFlds reads them.
+        rng = GetCell(i + 1 + m_nDesc, 0);
         rng.Formula = m_data.m_Fields[i].FidName;
         UserSettings.PxStyles.Apply(UserSettings.PxStyleEnum.Title, rng, null, null);
       }
@@ -449,17 +448,17 @@ namespace VelneDex
       int n = 0;
       if (m_data.CnvrtCur())
       {
-        rng = GetCell(nFids+2, 0);
+        rng = GetCell(nFids + 1 + m_nDesc, 0);
         rng.Formula = "Rate";
         UserSettings.PxStyles.Apply(UserSettings.PxStyleEnum.Title, rng, null, null);
-        rng = GetCell(nFids+3, 0);
+        rng = GetCell(nFids + 2 + m_nDesc, 0);
         rng.Formula = "Currency";
         UserSettings.PxStyles.Apply(UserSettings.PxStyleEnum.Title, rng, null, null);
         n = 2;
       }
       if (m_data.CnvrtUnit())
       {
-        rng = GetCell(nFids + 2 + n, 0);
+        rng = GetCell(nFids + 1 + m_nDesc + n, 0);
         rng.Formula = "Units";
         UserSettings.PxStyles.Apply(UserSettings.PxStyleEnum.Title, rng, null, null);
       }
@@ -501,8 +500,8 @@ namespace VelneDex
       }
 
       // Conversion rows start right after the field rows: with nRow 0, one desc row and 3 fields,
-      // the rate cell is row 4 and the currency text row 5.
-      WriteCnvrt(pxSym, nS, nRow + nFids + m_nDesc, nCol);
+      // the rate cell is row 5 and the currency text row 6.
+      WriteCnvrt(pxSym, nS, nRow + nFids + 1, nCol);
     }
     //===============================================================
     internal void WriteRtd(PxSym pxSym, string sSymRef, int n, int nS, int nRow, int nCol)

@@ -7,9 +7,9 @@ namespace VelneDex.Tests
     /// <summary>A quote table written by the add-in's own code on the Excel stand-in.</summary>
     public class QuoteTableTests
     {
-        private static TableQuote NewQuoteTable(Excel.Range at)
+        private static TableQuote NewQuoteTable(Excel.Range at, int nDesc = 1)
         {
-            var table = new TableQuote(at, 1) { Layout = "H" };
+            var table = new TableQuote(at, nDesc) { Layout = "H" };
             table.m_data = new PxQuoteData(new List<PxSym> { new PxSym("CL@1"), new PxSym("NG@1") },
                                            new List<PxField> { new PxField("Last"), new PxField("Volume") });
             return table;
@@ -36,6 +36,23 @@ namespace VelneDex.Tests
             Assert.Equal("=Sheet1!$B$2", AppX.GetWB().Names.Item(table.m_anchor.Name).RefersTo);
             Assert.Equal("Double-click to modify table " + table.m_anchor.Name, ws.Range["B2"].Comment.Text());
             Assert.Same(table, AppX.GetTable(ws.Range["B2"]));
+        }
+
+        [Fact]
+        public void WithNoDescriptionRowFieldsAndRateShareTheirDataRows()
+        {
+            Excel.Worksheet ws = Host.NewWorkbook();
+            TableQuote table = NewQuoteTable(ws.Range["B2"], 0);
+            table.m_data.m_Syms[0].SetCurrency("USD", "EUR");
+            table.m_data.m_Fields[0].DataType = "Price";
+
+            Assert.True(table.Update(null));
+
+            Assert.Equal(new[] { "Last", "Volume", "Rate", "Currency" }, new[] { "B3", "B4", "B5", "B6" }.Select(a => ws.Range[a].Formula));
+            Assert.EndsWith("$B3),0) * $C5", (string)ws.Range["C3"].Formula);
+            Assert.Contains("$C6, \"Last\"", (string)ws.Range["C5"].Formula);
+            table.FindFlds();
+            Assert.Equal(new[] { "Last", "Volume" }, table.m_data.m_Fields.Select(f => f.FidName));
         }
 
         [Fact]

@@ -225,7 +225,7 @@ namespace VelneDex.Fuel
             int num = FidCnt();
             for (int i = 0; i < num; i++)
             {
-                cell = GetCell((i + 2), 0x0);
+                cell = GetCell(((i + 1) + m_nDesc), 0x0);
                 cell.Formula = m_data.m_Fields[i].FidName;
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             }
@@ -234,17 +234,17 @@ namespace VelneDex.Fuel
             int col = 0;
             if (m_data.CnvrtCur())
             {
-                cell = GetCell((num + 2), 0x0);
+                cell = GetCell(((num + 1) + m_nDesc), 0x0);
                 cell.Formula = "Rate";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
-                cell = GetCell((num + 3), 0x0);
+                cell = GetCell(((num + 2) + m_nDesc), 0x0);
                 cell.Formula = "Currency";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
                 col = 2;
             }
             if (m_data.CnvrtUnit())
             {
-                cell = GetCell(((num + 2) + col), 0x0);
+                cell = GetCell((((num + 1) + m_nDesc) + col), 0x0);
                 cell.Formula = "Units";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             }
@@ -278,7 +278,7 @@ namespace VelneDex.Fuel
             {
                 WriteRtd(pxSym, sSymRef, i, nS, nRow, nCol);
             }
-            WriteCnvrt(pxSym, nS, ((nRow + num) + m_nDesc), nCol);
+            WriteCnvrt(pxSym, nS, ((nRow + num) + 1), nCol);
         }
         
         internal void WriteRtd(PxSym pxSym, string sSymRef, int n, int nS, int nRow, int nCol)
