@@ -8,6 +8,7 @@ namespace VelneDex
     partial class EvvorioEvents
     {
         static internal System.Collections.Concurrent.ConcurrentQueue<Tuple<TableHistory, string>> WaitingToExpand = new System.Collections.Concurrent.ConcurrentQueue<Tuple<TableHistory, string>>();
+        static internal System.Collections.Concurrent.ConcurrentQueue<Tuple<TableFwdCurve, string>> WaitingToExpandCurve = new System.Collections.Concurrent.ConcurrentQueue<Tuple<TableFwdCurve, string>>();
 
         /// <summary>
         /// Subscribes the handlers to the application's events and starts the expansion timer.

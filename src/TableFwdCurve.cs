@@ -647,9 +647,9 @@ namespace VelneDex
 			if (m_interval.m_RangeSelection == RangeEnum.ExpandingRange ||
 					m_interval.m_RangeSelection == RangeEnum.ExpandOnClose)
 			{
-				// Watches can only exist for the expanding modes, and their keys must match the
-				// ones used in MonitorInterval, MonitorClose and RequestExpansion, or they stay
-				// registered.
+				// Watches and status handlers can only exist for the expanding modes, and the
+				// watches' keys must match the ones used in MonitorInterval, MonitorClose and
+				// RequestExpansion, or they stay registered.
 				RtdClient.Instance.KillWatch(OnTopicChangeInterval,
 					new object[] { "RAWHIST", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, "", "0", "DATETIME", "" });
 				RtdClient.Instance.KillWatch(OnTopicMarketCondition,
@@ -659,9 +659,12 @@ namespace VelneDex
 					RtdClient.Instance.KillWatch(OnTopicChangeList,
 						new object[] { "INFO", "RAWHISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl,
 							m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2,
-							(UCInterval.PeriodLimit+1).ToString()});
+							(UCInterval.PeriodLimit+1).ToString(),
+							m_interval.m_RangeSelection == RangeEnum.ExpandOnClose ? "1":"0"});
 					m_HistDatesReq = null;
 				}
+				RtdClient.Instance.StatusMonitor -= new SimpleCallback(MonitorInterval);
+				RtdClient.Instance.StatusMonitor -= new SimpleCallback(MonitorClose);
 			}
 		}
 		internal void MonitorInterval()
@@ -729,7 +732,8 @@ namespace VelneDex
 					RtdClient.Instance.KillWatch(OnTopicChangeList,
 						new object[] { "INFO", "RAWHISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl,
 							m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2,
-							(UCInterval.PeriodLimit+1).ToString()});
+							(UCInterval.PeriodLimit+1).ToString(),
+							m_interval.m_RangeSelection == RangeEnum.ExpandOnClose ? "1":"0"});
 					m_HistDatesReq = null;
 				}
 				// New dates are requested from the last stored date up to dtEnd, and any earlier
@@ -746,9 +750,8 @@ namespace VelneDex
 					m_interval.m_RangeSelection == RangeEnum.ExpandOnClose ? "1":"0"});
 				if (o != null && o.ToString() != "Wait")
 				{
-					// The tuple built here is not stored or passed on, so the dates in o are not
-					// applied to the table by this method; only the pending request is cleared.
-					new Tuple<TableFwdCurve, string>(this, o.ToString());
+					// The dates in o wait for the expansion timer, like a history table's.
+					EvvorioEvents.WaitingToExpandCurve.Enqueue(new Tuple<TableFwdCurve, string>(this, o.ToString()));
 					m_HistDatesReq = null;
 				}
 				else
@@ -759,9 +762,7 @@ namespace VelneDex
 		void OnTopicChangeList(string topicKey, object topicValue)
 		{
 			m_HistDatesReq = null;
-			// The tuple built here is not stored or passed on, so topicValue is not applied to the
-			// table by this callback; only the pending request marker is cleared.
-			new Tuple<TableFwdCurve, string>(this, topicValue.ToString());
+			EvvorioEvents.WaitingToExpandCurve.Enqueue(new Tuple<TableFwdCurve, string>(this, topicValue.ToString()));
 		}
 		internal virtual void ExpandTable(string sNewDates)
 		{

@@ -1303,18 +1303,20 @@ namespace VelneDex
         /// </summary>
         protected void KillWatches()
         {
-            // Watches exist only for expanding tables, so other range selections have nothing to
-            // stop. The argument arrays must match those used in MonitorInterval, MonitorClose and
-            // RequestExpansion for the watches to be found.
+            // Watches and status handlers exist only for expanding tables, so other range
+            // selections have nothing to stop. The argument arrays must match those used in
+            // MonitorInterval, MonitorClose and RequestExpansion for the watches to be found.
             if (m_interval.m_RangeSelection == RangeEnum.ExpandingRange || m_interval.m_RangeSelection == RangeEnum.ExpandOnClose)
             {
                 RtdClient.Instance.KillWatch(OnTopicChangeInterval, new object[] { "AIHIST", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, "", "0", "DATETIME", "XD" });
                 RtdClient.Instance.KillWatch(OnTopicMarketCondition, new object[] { "QUOTE", m_data.m_Syms[0].Symbol, "Market Condition" });
                 if (m_HistDatesReq != null)
                 {
-                    RtdClient.Instance.KillWatch(OnTopicChangeList, new object[] { "INFO", "HISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2, (UCInterval.PeriodLimit + 1).ToString() });
+                    RtdClient.Instance.KillWatch(OnTopicChangeList, new object[] { "INFO", "HISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2, (UCInterval.PeriodLimit + 1).ToString(), m_interval.m_RangeSelection == RangeEnum.ExpandOnClose ? "1" : "0" });
                     m_HistDatesReq = null;
                 }
+                RtdClient.Instance.StatusMonitor -= MonitorInterval;
+                RtdClient.Instance.StatusMonitor -= MonitorClose;
             }
         }
 
@@ -1440,7 +1442,7 @@ namespace VelneDex
                 // See if we have a pending request to kill...
                 if (m_HistDatesReq != null)
                 {
-                    RtdClient.Instance.KillWatch(OnTopicChangeList, new object[] { "INFO", "HISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2, (UCInterval.PeriodLimit + 1).ToString() });
+                    RtdClient.Instance.KillWatch(OnTopicChangeList, new object[] { "INFO", "HISTDATES", m_data.m_Syms[0].Symbol, m_interval.m_sItvl, m_interval.m_sComp, m_HistDatesReq.Item1, m_HistDatesReq.Item2, (UCInterval.PeriodLimit + 1).ToString(), m_interval.m_RangeSelection == RangeEnum.ExpandOnClose ? "1" : "0" });
                     m_HistDatesReq = null;
                 }
 

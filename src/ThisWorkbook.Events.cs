@@ -882,7 +882,7 @@ namespace VelneDex
             {
                 return;
             }
-            if (WaitingToExpand.IsEmpty)
+            if (WaitingToExpand.IsEmpty && WaitingToExpandCurve.IsEmpty)
             {
                 return;
             }
@@ -890,12 +890,16 @@ namespace VelneDex
             {
                 AppX.GetApp().ScreenUpdating = false;
 
-                // The queue is drained in one go while screen updating is off. A failing expansion
+                // The queues are drained in one go while screen updating is off. A failing expansion
                 // ends the pass without an error; tables still queued stay for the next tick, and
                 // screen updating is always turned back on.
                 while (WaitingToExpand.TryDequeue(out Tuple<TableHistory, string> dequeued))
                 {
                     dequeued.Item1.ExpandTable(dequeued.Item2);
+                }
+                while (WaitingToExpandCurve.TryDequeue(out Tuple<TableFwdCurve, string> curve))
+                {
+                    curve.Item1.ExpandTable(curve.Item2);
                 }
             }
             catch (Exception)

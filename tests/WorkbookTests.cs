@@ -114,7 +114,7 @@ namespace VelneDex.Tests
         }
 
         [Fact]
-        public void NewDatesExpandAnExpandingHistoryTable()
+        public void NewDatesExpandExpandingHistoryAndCurveTablesUntilTheyAreDeleted()
         {
             var (ws, events) = Hooked();
             Host.ConnectDataServer();
@@ -147,6 +147,40 @@ namespace VelneDex.Tests
             Assert.Equal(4, table.m_interval.m_dDateList.Count);
             Assert.Equal(last.ToString(), ws.Range["H2"].Formula);   // the dates run across in the vertical layout
             Assert.Matches("\"AIHIST\", \\$B3, .*H\\$2", (string)ws.Range["H3"].Formula);
+
+            // A forward curve grows the same way from its RAWHISTDATES reply.
+            string[] points = ((string)RtdClient.Instance.GetValue(null, false, "INFO", "RAWHISTDATES", "CL@FC", "DAILY", "1",
+                "2000-1-1", "2100-1-1", "100", "0")).Split(',');
+            Host.AnswerDialog<FormFwdCurve>(f =>
+            {
+                f.Symbols = Host.Syms("CL@FC");
+                f.RangeSelection = RangeEnum.ExpandingRange;
+                f.Order = UCInterval.OrderEnum.OldestFirst;
+                f.DateTimeList = new List<double> { double.Parse(points[0]) };
+            }, DialogResult.OK);
+            events.OpenFwdCurveDlg(null, ws.Range["B20"]);
+            var curve = (TableFwdCurve)AppX.GetTable(ws.Range["B20"]);
+            typeof(TableFwdCurve).GetMethod("OnTopicChangeList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(curve, new object[] { null, string.Join(",", points.Take(3)) });
+            for (int i = 0; i < 60 && curve.m_interval.m_dDateList.Count < 3; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.Equal(points.Take(3).Select(double.Parse), curve.m_interval.m_dDateList);
+
+            // Deleting either table takes its handlers off the data server's status changes.
+            Func<object[]> watching = () => ((Delegate)typeof(RtdClient).GetField("StatusMonitor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(RtdClient.Instance))?.GetInvocationList().Select(d => d.Target).ToArray() ?? new object[0];
+            Assert.Contains(table, watching());
+            Assert.Contains(curve, watching());
+            foreach (TableObj gone in new TableObj[] { table, curve })
+            {
+                Host.AnswerDialog<FormTable>(f => { }, DialogResult.No);
+                events.OpenTableDlg(gone, null, null);
+            }
+            Assert.DoesNotContain(table, watching());
+            Assert.DoesNotContain(curve, watching());
         }
     }
 }
