@@ -485,7 +485,7 @@ namespace VelneDex
             bool bMostRecent = true;
             bool bStrictlyWeekly = m_interval.m_sItvl == "WEEKLY" || m_interval.m_sItvl == "MONTHLY" || m_interval.m_sItvl == "MINUTE";
             // A plain numeric first date marks a fixed range of static dates.
-            if (Double.TryParse(sD, out x))
+            if (Double.TryParse(sD, NumberStyles.Float, CultureInfo.InvariantCulture, out x))
             {
                 bMostRecent = false;
                 m_interval.m_days = PxInterval.DayEnum.TradingDays;
@@ -585,7 +585,7 @@ namespace VelneDex
                 while (bMore)
                 {
                     sD = GetCell(r, 0).Formula;
-                    if (sD == "" || !Double.TryParse(sD, out x))
+                    if (sD == "" || !Double.TryParse(sD, NumberStyles.Float, CultureInfo.InvariantCulture, out x))
                     {
                         bMore = false;
                     }

@@ -1,3 +1,4 @@
+using VelneDex.Utils;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -51,6 +52,7 @@ namespace VelneDex.Tests
             Excel.Worksheet ws = Host.NewWorkbook();
             var events = new EvvorioEvents();
             events.Hook(Host.App);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
                 key.SetValue("BreakCtrlCell", 1);
             try
@@ -59,8 +61,20 @@ namespace VelneDex.Tests
                 events.OpenQuoteDlg(null, ws.Range["B2"]);
                 Host.AnswerDialog<Charts.FormChart>(f => f.Symbols = Host.Syms("CL@1"), DialogResult.OK);
                 events.OpenChartDlg(null, ws.Range["H2"]);
+                Host.ConnectDataServer();
+                DateTime bar = DateTime.FromOADate((double)RtdClient.Instance.GetValue(null, false, "AIHIST", "CL@1", "MINUTE", "1", "", "0", "DATETIME", "XD"));
+                Host.AnswerDialog<FormHistory>(f =>                 // minute bars: dates with a time of day
+                {
+                    f.Symbols = Host.Syms("CL@1");
+                    f.IntervalUnit = UCInterval.IntervalEnum.Minute;
+                    f.RangeSelection = RangeEnum.FixedRange;
+                    f.DateTimeList = new List<double> { bar.AddMinutes(-2).ToOADate(), bar.ToOADate() };
+                }, DialogResult.OK);
+                events.OpenHistDlg(null, ws.Range["B40"]);
+                List<double> dates = ((TableHistory)AppX.GetTable(ws.Range["B40"])).m_interval.m_dDateList;
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma-decimal system
 
-                foreach (string anchor in new[] { "B2", "H17" })
+                foreach (string anchor in new[] { "B2", "H17", "B40" })
                 {
                     Excel.Range cell = ws.Range[anchor];
                     string name = AppX.GetTable(cell).m_anchor.Name;
@@ -81,9 +95,11 @@ namespace VelneDex.Tests
                 }
                 Assert.Equal(new[] { "CL@1", "NG@1" }, ((TableQuote)AppX.GetTable(ws.Range["B2"])).m_data.m_Syms.Select(s => s.Symbol));
                 Assert.Equal("CL@1", ws.Range["H18"].Formula);
+                Assert.Equal(dates, ((TableHistory)AppX.GetTable(ws.Range["B40"])).m_interval.m_dDateList);
             }
             finally
             {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex"))
                     key.DeleteValue("BreakCtrlCell");
                 EvvorioEvents.m_timer.Stop();
