@@ -55,11 +55,11 @@ namespace VelneDex
 			m_bShowAvg = hOrig.m_bShowAvg;
 			m_bShowStdDev = hOrig.m_bShowStdDev;
 			m_sBlankCode = hOrig.m_sBlankCode;
-			// The override lists are shared with the original table, not copied, so changes to one
-			// table's lists show in the other.
-			m_FormatOverrides = hOrig.m_FormatOverrides;
-			m_AvgFormatOverrides = hOrig.m_AvgFormatOverrides;
-			m_StdDevFormatOverrides = hOrig.m_StdDevFormatOverrides;
+			// The override lists are copied, so changes to one table's lists do not show in the
+			// other.
+			m_FormatOverrides = new List<string>(hOrig.m_FormatOverrides);
+			m_AvgFormatOverrides = new List<string>(hOrig.m_AvgFormatOverrides);
+			m_StdDevFormatOverrides = new List<string>(hOrig.m_StdDevFormatOverrides);
 		}
 		internal override void Copy(TableObj obj, Range newrange = null)
 		{
@@ -73,9 +73,9 @@ namespace VelneDex
 				m_bShowAvg = copyTable.m_bShowAvg;
 				m_bShowStdDev = copyTable.m_bShowStdDev;
 				m_sBlankCode = copyTable.m_sBlankCode;
-				m_FormatOverrides = copyTable.m_FormatOverrides;
-				m_AvgFormatOverrides = copyTable.m_AvgFormatOverrides;
-				m_StdDevFormatOverrides = copyTable.m_StdDevFormatOverrides;
+				m_FormatOverrides = new List<string>(copyTable.m_FormatOverrides);
+				m_AvgFormatOverrides = new List<string>(copyTable.m_AvgFormatOverrides);
+				m_StdDevFormatOverrides = new List<string>(copyTable.m_StdDevFormatOverrides);
 			}
 		}
 		internal override string TypeName()

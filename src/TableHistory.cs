@@ -109,11 +109,11 @@ namespace VelneDex
             m_bShowAvg = hOrig.m_bShowAvg;
             m_bShowStdDev = hOrig.m_bShowStdDev;
             m_sBlankCode = hOrig.m_sBlankCode;
-            // The format lists are shared with the original rather than copied, so a Clear in
-            // GetColumnFormats on one table also empties the other's lists.
-            m_FormatOverrides = hOrig.m_FormatOverrides;
-            m_AvgFormatOverrides = hOrig.m_AvgFormatOverrides;
-            m_StdDevFormatOverrides = hOrig.m_StdDevFormatOverrides;
+            // The format lists are copied, so a Clear in GetColumnFormats on one table leaves the
+            // other's lists alone.
+            m_FormatOverrides = new List<string>(hOrig.m_FormatOverrides);
+            m_AvgFormatOverrides = new List<string>(hOrig.m_AvgFormatOverrides);
+            m_StdDevFormatOverrides = new List<string>(hOrig.m_StdDevFormatOverrides);
         }
         internal override void Copy(TableObj obj, Range newrange = null)
         {
@@ -127,9 +127,9 @@ namespace VelneDex
                 m_bShowAvg = pTable.m_bShowAvg;
                 m_bShowStdDev = pTable.m_bShowStdDev;
                 m_sBlankCode = pTable.m_sBlankCode;
-                m_FormatOverrides = pTable.m_FormatOverrides;
-                m_AvgFormatOverrides = pTable.m_AvgFormatOverrides;
-                m_StdDevFormatOverrides = pTable.m_StdDevFormatOverrides;
+                m_FormatOverrides = new List<string>(pTable.m_FormatOverrides);
+                m_AvgFormatOverrides = new List<string>(pTable.m_AvgFormatOverrides);
+                m_StdDevFormatOverrides = new List<string>(pTable.m_StdDevFormatOverrides);
             }
         }
 
@@ -1492,8 +1492,9 @@ namespace VelneDex
         {
             try
             {
-                var expand = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\MINOZO\\VelneDex").
-                    GetValue("ExpandTable");
+                object expand;
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\MINOZO\\VelneDex"))
+                    expand = key.GetValue("ExpandTable");
                 // Expansion is off only when the registry value is the integer 0. A missing key or
                 // value makes OpenSubKey or GetValue fail or return null, and the outer catch ends
                 // the expansion.

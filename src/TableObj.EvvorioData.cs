@@ -303,9 +303,9 @@ namespace VelneDex
                     dVal = dVal / dUnit;
                 if (bCur)
                     dVal = dVal / GetCurValue(cell, sFun, nP);
-                // Rounds to five decimals, half up for positive values. For example, 1.234567
-                // becomes 1.23457.
-                dVal = (long)(dVal * 100000 + 0.5) / 100000.0;
+                // Rounds to five decimals, half away from zero. For example, 1.234567 becomes
+                // 1.23457 and -1.234567 becomes -1.23457.
+                dVal = Math.Round(dVal * 100000, MidpointRounding.AwayFromZero) / 100000.0;
                 // Invariant culture always gives a "." decimal point, whatever the machine locale.
                 sVal = dVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -435,7 +435,7 @@ namespace VelneDex
         }
         internal String GetLongAddress(int nRO, int nCO, bool rAbs = true, bool cAbs = true)
         {
-            string name = AppX.GetWB().ActiveSheet.Name;
+            string name = GetCell(nRO, nCO).Worksheet.Name;
             // Sheet names with spaces must be quoted in an A1 reference.
             if (name.Contains(" "))
                 name = "'" + name + "'";

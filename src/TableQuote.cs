@@ -302,8 +302,10 @@ namespace VelneDex
       // Should be e.g. "K->M"
       string[] sKeys = {"->"};
       // "K->M" splits into base "K" and target "M"; an input with no "->" yields one part and
-      // sParts[1] throws.
+      // leaves the symbol without units.
       List<string> sParts = new List<string>(sVal.Split(sKeys, StringSplitOptions.RemoveEmptyEntries));
+      if (sParts.Count < 2)
+        return;
       string sBaseU = sParts[0];
       string sTargU = sParts[1];
 
