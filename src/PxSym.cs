@@ -94,6 +94,9 @@ namespace VelneDex
             {
             XmlElement child = (XmlElement)node;
             XmlX.GetAttr(child, "Name", ref Symbol);
+            XmlX.GetAttr(child, "Description", ref sDescription);
+            XmlX.GetAttr(child, "Fraction", ref Fraction);
+            XmlX.GetAttr(child, "Label", ref UserLabel);
             XmlX.GetAttr(child, "CurSrc", ref CurrencySrc);
             XmlX.GetAttr(child, "CurDst", ref CurrencyDst);
             // Rebuilds the conversion symbol and text from the source and destination codes; the
@@ -116,6 +119,9 @@ namespace VelneDex
             {                                                                    //  Create child element of type PXSym with attributes
             XmlElement child = XmlX.InsTag(node, "PxSym");
             XmlX.SetAttr(child, "Name", Symbol);
+            XmlX.SetAttr(child, "Description", sDescription);
+            XmlX.SetAttr(child, "Fraction", Fraction);
+            XmlX.SetAttr(child, "Label", UserLabel);
             XmlX.SetAttr(child, "CurSrc", CurrencySrc);
             XmlX.SetAttr(child, "CurDst", CurrencyDst);
             XmlX.SetAttr(child, "CurSym", sCnvrtSym);

@@ -49,7 +49,7 @@ namespace VelneDex.Tests
         public void HistoryTableStoresAndLoadsBack()
         {
             var table = new TableHistory { Layout = "V", m_nDesc = 1, m_bShowAvg = true, m_sBlankCode = "NA" };
-            var sym = new PxSym("CL@1");
+            var sym = new PxSym("CL@1", "1/32", "crude", description: "Crude Oil front month");
             sym.SetCurrency("US", "EU");
             sym.m_Fields.Add(new PxField("Close", "", "", "Price"));
             table.m_data.m_Syms.Add(sym);
@@ -67,6 +67,8 @@ namespace VelneDex.Tests
             Assert.Equal("NA", back.m_sBlankCode);
             Assert.Equal("CL@1", back.m_data.m_Syms[0].Symbol);
             Assert.Equal("US->EU", back.m_data.m_Syms[0].sCnvrtText);
+            Assert.Equal(new[] { "Crude Oil front month", "1/32", "crude" },
+                         new[] { back.m_data.m_Syms[0].sDescription, back.m_data.m_Syms[0].Fraction, back.m_data.m_Syms[0].UserLabel });
             Assert.Equal("Price", back.m_data.m_Syms[0].m_Fields[0].DataType);
             Assert.Equal("WEEKLY", back.m_interval.m_sItvl);
             Assert.True(back.m_interval.m_bNewest);
