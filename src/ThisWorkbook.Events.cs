@@ -51,10 +51,9 @@ namespace VelneDex
             {
                 AppX.SetWB(wb);
             }
-            // Keeps the name of the workbook that was active before the save, so WorkbookAfterSave
-            // can compare it with the name the saved workbook has afterwards. Because wb is the
-            // previous active workbook, this throws when no workbook was set before the save.
-            m_sWBN = wb.Name;
+            // Keeps the name the saved workbook has before the save, so WorkbookAfterSave can
+            // compare it with the name it has afterwards.
+            m_sWBN = workbook.Name;
         }
 
         private void WorkbookAfterSave(Excel.Workbook workbook, bool Success)

@@ -86,6 +86,13 @@ namespace VelneDex.Tests
 
             ws.Parent.Close();
             Assert.Null(AppX.GetWB());
+
+            Excel.Worksheet late = Host.NewWorkbook();
+            AppX.SetWB(null);                   // the add-in loaded into an Excel that had this workbook open
+            new EvvorioEvents().Hook(Host.App);
+            string third = TempFile();
+            late.Parent.SaveAs(third);
+            Assert.True(File.Exists(third));
         }
 
         [Fact]
