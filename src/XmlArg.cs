@@ -370,28 +370,27 @@ namespace VelneDex
 			
 			try
 			{
-                // Double.Parse and the ToString calls below use the current culture, unlike
-                // DefaultString, which uses the invariant culture.
-                Double dVal = Double.Parse(value);
+                // The value comes, and goes back, in the invariant form that DefaultString uses.
+                Double dVal = Double.Parse(value, CultureInfo.InvariantCulture);
 				if (dVal < m_minVal)
 				{
 					if (nullOnInvalid)
 						return null;
-					return m_minVal.ToString();
+					return m_minVal.ToString(CultureInfo.InvariantCulture);
 				}
 				if (dVal > m_maxVal)
 				{
 					if (nullOnInvalid)
 						return null;
-					return m_maxVal.ToString();
+					return m_maxVal.ToString(CultureInfo.InvariantCulture);
 				}
-				return dVal.ToString();
+				return dVal.ToString(CultureInfo.InvariantCulture);
 			}
 			catch( Exception )
 			{
 				if (nullOnInvalid)
 					return null;
-				return m_dfltVal.ToString();
+				return m_dfltVal.ToString(CultureInfo.InvariantCulture);
 			}			
 		}
         /// <summary>
@@ -782,8 +781,7 @@ namespace VelneDex
 			bool dummy = false;
 			if(null != symExp)
 				escaped = EscapeCellRefs(symExp, out dummy);
-			// This assumes at least one declared argument; an empty argument list throws here.
-			if(m_listArgs[j].m_strName == "Symbol")
+			if(m_listArgs.Count > 0 && m_listArgs[j].m_strName == "Symbol")
 			{
 				if (null == escaped)
 					return null;
@@ -796,13 +794,16 @@ namespace VelneDex
 			{
 				// The Band slot is filled with bandIdx and skipped, so caller arguments never fill
 				// it.
-				if (m_listArgs[j].m_strName == "Band")
+				if (j < m_listArgs.Count && m_listArgs[j].m_strName == "Band")
 				{
 					argvals[j] = bandIdx.ToString();
 					hasref[j] = false;
 					bandSet = true;
 					j++;
 				}
+				// More caller arguments than the slots left after Symbol and Band.
+				if (j >= m_listArgs.Count)
+					return null;
 				string ref_free_arg = EscapeCellRefs(args[i], out hasref[j]);
 				argvals[j]= m_listArgs[j].Validate(ref_free_arg, hasref[j]);
 				j++;

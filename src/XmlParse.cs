@@ -62,6 +62,9 @@ namespace VelneDex
 					XmlArgEnum xEnum = new XmlArgEnum(cNode.Name,"Int");
 					for (System.Xml.XmlNode f5Node = cNode.FirstChild; f5Node != null; f5Node = f5Node.NextSibling)
 					{
+						// A comment or text node has no attributes.
+						if (f5Node.Attributes == null)
+							continue;
 						foreach (System.Xml.XmlAttribute attrib in f5Node.Attributes)
 						{
 							if(attrib.Name=="value")

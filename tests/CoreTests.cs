@@ -80,16 +80,37 @@ namespace VelneDex.Tests
         public void CatalogueKeepsOnlyFunctionsOpenToRtd()
         {
             var doc = new XmlDocument();
-            doc.LoadXml("<Defs><Formats><Kind><F value='Simple'/><F value='Exp'/></Kind></Formats>" +
+            doc.LoadXml("<Defs><Formats><Kind><!-- averages --><F value='Simple'/><F value='Exp'/></Kind></Formats>" +
                         "<Function name='Moving Average' mnemonic='MA' attribs='32'><ArgList>" +
                         "<Arg name='Period' type='Integer' value='10' min='1' max='500'/>" +
                         "<Arg name='Kind' type='Kind' value='0'/></ArgList></Function>" +
+                        "<Function name='Envelope' mnemonic='ENV' attribs='32'><ArgList>" +
+                        "<Arg name='Width' type='Real' value='2' min='0' max='10'/></ArgList>" +
+                        "<BandList><Band Name='Upper'/><Band Name='Lower'/></BandList></Function>" +
                         "<Function name='Hidden' mnemonic='HID' attribs='1'/></Defs>");
             var parse = new XmlParse(doc.DocumentElement, true);
 
-            XmlFunction ma = Assert.Single(parse.m_listFuns);
-            Assert.Equal("MA", ma.m_strMnemonic);
-            Assert.Equal(new[] { "Symbol", "Period", "Kind" }, ma.m_listArgs.Select(a => a.m_strName));
+            Assert.Equal(new[] { "MA", "ENV" }, parse.m_listFuns.Select(f => f.m_strMnemonic));
+            Assert.Equal(new[] { "Symbol", "Period", "Kind" }, parse.m_listFuns[0].m_listArgs.Select(a => a.m_strName));
+
+            // A study's call: arguments stay in the invariant form on a comma-decimal system, and
+            // one argument more than the slots left beside Symbol and Band is refused.
+            XmlFunction env = parse.m_listFuns[1];
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("\"ENV(CL@1,1.5,1)\"", env.RtdSymbolGet("CL@1", new[] { "1.5" }, 1));
+                Assert.Null(env.RtdSymbolGet("CL@1", new[] { "1.5", "1", "0" }, 1));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            // A function that is no study and takes no arguments.
+            doc.LoadXml("<Defs><Function name='Today' mnemonic='TODAY' attribs='32'/></Defs>");
+            Assert.Equal("\"TODAY()\"", new XmlParse(doc.DocumentElement, false).m_listFuns[0].RtdSymbolGet(null, null, 0u));
         }
     }
 }
