@@ -633,8 +633,8 @@ namespace VelneDex
 
             for (XmlNode n = curr.FirstChild; n != null; n = n.NextSibling)
             {
-                // Every child of Anch must carry a Type attribute. An unknown type leaves Tab null
-                // on the first entry, or reuses the previous table object on later ones.
+                // Every child of Anch must carry a Type attribute. An entry of an unknown type is
+                // skipped.
                 string tName = n.Attributes["Type"].Value;
 
                 if (tName == TableHistory.StaticTypeName) 
@@ -647,6 +647,8 @@ namespace VelneDex
                     Tab = new TableQuote();
                 else if (tName == Fuel.FuelTable.StaticTypeName)
                     Tab = new Fuel.FuelTable();
+                else
+                    continue;
 
                 Tab.LoadXml(n);
 
@@ -769,8 +771,8 @@ namespace VelneDex
         {
             Logging.Log(sMsg, Logging.Level.Error);
 
-            // OpenSubKey returns null if the key does not exist, and GetValue would then throw.
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\MINOZO\VelneDex", true);
+            // CreateSubKey opens the key for writing, and creates it when it does not exist yet.
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MINOZO\VelneDex");
 
             object msgBox = key.GetValue("NoCCMsgBox");
             if (msgBox == null)

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
 
 namespace VelneDex.Tests
 {
@@ -64,11 +65,17 @@ namespace VelneDex.Tests
             AppX.AddTable(table);
 
             AppX.StoreXmlPart();
+            // An entry of a table type this version does not know, as a later version may store.
+            Office.CustomXMLPart part = AppX.FindXmlPart(AppX.GetWB());
+            string xml = part.XML.Replace("<Anch>", "<Anch><PxZ0 Type=\"TableLater\" />");
+            part.Delete();
+            AppX.GetWB().CustomXMLParts.Add(xml, Type.Missing);
             AppX.m_WBDict.Clear();
             AppX.LoadXmlPart();
 
             var back = Assert.IsType<TableQuote>(AppX.GetTable(ws.Range["B2"]));
             Assert.Equal(table.m_anchor.Name, back.m_anchor.Name);
+            Assert.Single(AppX.m_WBDict[AppX.GetWBName()]);
             Assert.Equal(new[] { "CL@1", "NG@1" }, back.m_data.m_Syms.Select(s => s.Symbol));
             Assert.Equal(new[] { "Last", "Volume" }, back.m_data.m_Fields.Select(f => f.FidName));
             Assert.Equal(2, back.GetCell(0, 0).Row);
