@@ -470,8 +470,8 @@ namespace VelneDex.Charts
         {
             XmlNode xn = XmlX.InsTag(root, "ChartObj");
             // The chart area is stored with the history cell's sheet name, so both are assumed to
-            // be on the same sheet.
-            string worksheetName = this.HistTabCell.Worksheet.Name + @"!";
+            // be on the same sheet. The name is quoted, as a name with a space must be.
+            string worksheetName = "'" + this.HistTabCell.Worksheet.Name + @"'!";
             XmlX.InsVal(xn, "ChartArea", worksheetName + this.ChartArea.get_Address(true, true));
             XmlX.InsVal(xn, "HistTabCell", worksheetName + this.HistTabCell.get_Address(true, true));
             foreach (string name in _chartNames)
