@@ -94,10 +94,11 @@ namespace VelneDex
 
         internal bool ParseFun(string sT)       // Expecting sT to be of form: FldName<fun>sBeg&FldName&sEnd<fun>.  
             {                                   // Returns true, and loads fields, or false if failed.   The "&FldName&" need not be tested for FldName.
-            // Assumes two '&' markers are present; without them the Substring calls below throw
-            // rather than return false.
+            // Without two '&' markers, with room for the text around them, it returns false.
             int nBeg = sT.IndexOf("&");
             int nEnd = sT.IndexOf("&", nBeg + 1);
+            if (nBeg < 3 || nEnd < 0 || nEnd > sT.Length - 3)
+                return false;
             // Skips two leading characters and drops the one just before the first '&'.
             sBegFun = sT.Substring(2, nBeg - 3);
             sEndFun = sT.Substring(nEnd + 2, sT.Length - nEnd - 3);

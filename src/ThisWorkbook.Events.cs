@@ -183,6 +183,7 @@ namespace VelneDex
 
             Microsoft.Win32.RegistryKey EvvorioKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\MINOZO\VelneDex");
             object oVal = EvvorioKey?.GetValue("BreakCtrlCell");
+            EvvorioKey?.Close();
             // Breaking a control cell stays off unless the BreakCtrlCell registry value is the
             // DWORD 1; a missing key, a string value or any other number all leave it off.
             if (!(oVal is int) || (int)oVal != 1)        // break cell option disabled?
@@ -533,6 +534,7 @@ namespace VelneDex
                         qTab1.CleanUp();
                 }
             }
+            fQuote.Dispose();
             return dlgResult;
         }
 
@@ -852,9 +854,11 @@ namespace VelneDex
             {
                 return fidName;
             }
-            // On OK the selected list item is returned. With nothing selected, SelectedIndex is -1
-            // and the indexer throws.
+            // On OK the selected list item is returned, or with nothing selected the field as it
+            // was.
             int index = (int)fDlg.listBox1.SelectedIndex;
+            if (index < 0)
+                return fidName;
             return fDlg.listBox1.Items[index].ToString();
         }
 
@@ -890,7 +894,7 @@ namespace VelneDex
                 AppX.GetApp().ScreenUpdating = false;
 
                 // The queues are drained in one go while screen updating is off. A failing expansion
-                // ends the pass without an error; tables still queued stay for the next tick, and
+                // ends the pass with a logged error; tables still queued stay for the next tick, and
                 // screen updating is always turned back on.
                 while (WaitingToExpand.TryDequeue(out Tuple<TableHistory, string> dequeued))
                 {
@@ -901,8 +905,9 @@ namespace VelneDex
                     curve.Item1.ExpandTable(curve.Item2);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logging.Log($"ERROR Expanding Table: {ex}", Logging.Level.Error);
             }
             finally
             {
