@@ -42,20 +42,31 @@ namespace VelneDex.Tests
             string file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Stubs.DataServer).Assembly.CodeBase).LocalPath), "data", "quotes.csv");
             string before = File.ReadAllText(file);
             var seen = new List<object>();
-            TopicChangeCallback callback = (key, value) => { lock (seen) seen.Add(value); };
+            var later = new List<object>();
+            var calling = new ManualResetEventSlim();
+            var added = new ManualResetEventSlim();
+            // The first watcher holds the refresh in its callback until another watch is added.
+            TopicChangeCallback callback = (key, value) => { lock (seen) seen.Add(value); if (Equals(value, 3.5)) { calling.Set(); added.Wait(5000); } };
+            TopicChangeCallback another = (key, value) => { lock (later) later.Add(value); };
             try
             {
                 Assert.True(RtdClient.Instance.Watch(callback, true, "QUOTE", "NG@1", "Last"));
                 File.AppendAllText(file, "NG@1,Last,3.5\n");
-                for (int i = 0; i < 50 && !seen.Contains(3.5); i++)
+                Assert.True(calling.Wait(5000));
+                Assert.True(RtdClient.Instance.Watch(another, true, "QUOTE", "NG@1", "Last"));
+                added.Set();
+                File.AppendAllText(file, "NG@1,Last,3.6\n");
+                for (int i = 0; i < 50 && !(seen.Contains(3.6) && later.Contains(3.6)); i++)
                     Thread.Sleep(100);
             }
             finally
             {
                 RtdClient.Instance.KillWatch(callback, "QUOTE", "NG@1", "Last");
+                RtdClient.Instance.KillWatch(another, "QUOTE", "NG@1", "Last");
                 File.WriteAllText(file, before);
             }
-            Assert.Equal(new object[] { 3.412, 3.5 }, seen);
+            Assert.Equal(new object[] { 3.412, 3.5, 3.6 }, seen);
+            Assert.Equal(new object[] { 3.5, 3.6 }, later);
         }
 
         [Fact]

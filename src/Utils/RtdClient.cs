@@ -22,6 +22,8 @@ internal class RtdClient
 	private Topic? _permStateTopic;
 	private bool _permStateChange;
 	public event SimpleCallback StatusMonitor;
+	// Guards the topics and their watch lists, which the UI thread and both timer threads use.
+	private readonly object _topicLock = new object();
 
 	private Timer _statusTimer = new Timer(2000);
 	private Timer _refreshTimer = new Timer(250);
@@ -101,7 +103,8 @@ internal class RtdClient
 				// throws, which resets all state.
 				IsAllRight = value != null && int.Parse(value.ToString()) == 1;
 				if (_permStateTopic == null)
-					_permStateTopic = Topics.Find(new[] { "INFO", "XLAPERMSTATE" });
+					lock (_topicLock)
+						_permStateTopic = Topics.Find(new[] { "INFO", "XLAPERMSTATE" });
 
 				Logging.Log(string.Format("RtdClient.UpdateLoginStatus: IsAlive={0} IsAllRight={1}", IsAlive, IsAllRight), Logging.Level.Information);
 				if (IsAlive && !IsAllRight && value != null)
@@ -171,15 +174,18 @@ internal class RtdClient
 	/// <returns>String containing the value</returns>
 	public object? GetValue(TopicChangeCallback? callback, bool keepAlive, params object[]? args)
 	{
-		Topic? topic = ActivateTopic(callback, keepAlive, args);
-		if (topic == null)
-			return null;
+		lock (_topicLock)
+		{
+			Topic? topic = ActivateTopic(callback, keepAlive, args);
+			if (topic == null)
+				return null;
 
-		object? rc = topic.Value;
-		// The topic is disconnected once it has a value and no watchers, so a plain read does not
-		// keep it subscribed.
-		TopicCleanup(ref topic);
-		return rc;
+			object? rc = topic.Value;
+			// The topic is disconnected once it has a value and no watchers, so a plain read does
+			// not keep it subscribed.
+			TopicCleanup(ref topic);
+			return rc;
+		}
 	}
 
 	/// <summary>
@@ -191,16 +197,21 @@ internal class RtdClient
 	/// <returns>Returns true if it could fulfill the request</returns>
 	internal bool Watch(TopicChangeCallback? callback, bool keepAlive, params object[] args)
 	{
-		Topic? topic = ActivateTopic(callback, keepAlive, args);
-		if (topic == null)
-			return false;
+		string? topicKey;
+		object? value;
+		lock (_topicLock)
+		{
+			Topic? topic = ActivateTopic(callback, keepAlive, args);
+			if (topic == null)
+				return false;
 
-		string? topicKey = topic.Key;
-		// "Wait" is not passed to the callback; the real value arrives through RefreshData.
-		object? value = (topic.Value != null && topic.Value.ToString() != "Wait") ?
-			topic.Value : null;
+			topicKey = topic.Key;
+			// "Wait" is not passed to the callback; the real value arrives through RefreshData.
+			value = (topic.Value != null && topic.Value.ToString() != "Wait") ?
+				topic.Value : null;
 
-		TopicCleanup(ref topic);
+			TopicCleanup(ref topic);
+		}
 
 		// Do the first callback to give a quick (non-narrative) callback. If simply wait for RTDUpdateEvent, we get 1) requests for streaming series, 2) large complicated event messages
 		// and 3) callbacks from other requests
@@ -221,16 +232,19 @@ internal class RtdClient
 		if (!IsAlive)
 			return null;
 
-		Topic? topic = Topics.Find(args);
-		bool retVal = false;
-		Array passedArgs = args;
-		// Connect and disconnect happen on every call. Any cached value or pending watch for this
-		// topic is dropped.
-		topic.Value = _rtdServer!.ConnectData(topic.Id, ref passedArgs, ref retVal);
-		object? rc = topic.Value;
-		_rtdServer.DisconnectData(topic.Id);
-		topic.Value = null; // We want to insure we grab the next update even if it's the same as this value
-		return rc;
+		lock (_topicLock)
+		{
+			Topic? topic = Topics.Find(args);
+			bool retVal = false;
+			Array passedArgs = args;
+			// Connect and disconnect happen on every call. Any cached value or pending watch for
+			// this topic is dropped.
+			topic.Value = _rtdServer!.ConnectData(topic.Id, ref passedArgs, ref retVal);
+			object? rc = topic.Value;
+			_rtdServer.DisconnectData(topic.Id);
+			topic.Value = null; // We want to insure we grab the next update even if it's the same as this value
+			return rc;
+		}
 	}
 
 	/// <summary>
@@ -267,17 +281,20 @@ internal class RtdClient
 	{
 		try
 		{
-			Topic? topic = Topics.Find(args);
-			// The loop runs backwards so RemoveAt does not skip entries.
-			for (int index = topic.WatchList.Count - 1; index >= 0; index--)
+			lock (_topicLock)
 			{
-				if (topic.WatchList[index].Callback == callback)
+				Topic? topic = Topics.Find(args);
+				// The loop runs backwards so RemoveAt does not skip entries.
+				for (int index = topic.WatchList.Count - 1; index >= 0; index--)
 				{
-					topic.WatchList.RemoveAt(index);
+					if (topic.WatchList[index].Callback == callback)
+					{
+						topic.WatchList.RemoveAt(index);
+					}
 				}
-			}
 
-			TopicCleanup(ref topic);
+				TopicCleanup(ref topic);
+			}
 		}
 		catch (Exception ex) // This is a possibility if ProphetX isn't running
 		{
@@ -414,35 +431,40 @@ internal class RtdClient
 		{
 			int topicId = 0;
 			Topic? topic;
-			try
+			object? value;
+			List<WatchListItem> watchList;
+			lock (_topicLock)
 			{
-				topicId = (int)(data[0, topicIndex]);
-				topic = Topics.Find(topicId);
-				topic.Value = data[1, topicIndex];
+				try
+				{
+					topicId = (int)(data[0, topicIndex]);
+					topic = Topics.Find(topicId);
+					value = topic.Value = data[1, topicIndex];
+				}
+				catch (Exception e) // This is a possibility if ProphetX isn't running
+				{
+					Logging.Log(string.Format("Exception in RtdClient.RefreshData id={0}: {1}", topicId, e), Logging.Level.Information);
+					continue;
+				}
+
+				if (_permStateTopic != null && topic.Id == _permStateTopic.Id)
+					_permStateChange = true;
+
+				// Each callback fires once. Only keepAlive entries survive to the next update, with
+				// any watch added while the callbacks run. The callbacks run outside the lock, as
+				// one may wait on the UI thread while that thread waits for the lock.
+				watchList = topic.WatchList;
+				topic.WatchList = watchList.Where(watchEntry => watchEntry.KeepAlive).ToList(); // "Keep alive" means to keep it in the list for the next callback
 			}
-			catch (Exception e) // This is a possibility if ProphetX isn't running
-			{
-				Logging.Log(string.Format("Exception in RtdClient.RefreshData id={0}: {1}", topicId, e), Logging.Level.Information);
-				continue;
-			}
 
-			if (_permStateTopic != null && topic.Id == _permStateTopic.Id)
-				_permStateChange = true;
-
-			var newWatchList = new List<WatchListItem>();
-
-			// Each callback fires once. Only keepAlive entries survive to the next update.
-			foreach (var watchEntry in topic.WatchList)
+			foreach (var watchEntry in watchList)
 			{
 				if (watchEntry.Callback != null)
-					watchEntry.Callback(topic.Key, topic.Value);
-				if (watchEntry.KeepAlive) // "Keep alive" means to keep it in the list for the next callback
-					newWatchList.Add(watchEntry);
+					watchEntry.Callback(topic.Key, value);
 			}
 
-			topic.WatchList = newWatchList;
-
-			TopicCleanup(ref topic);
+			lock (_topicLock)
+				TopicCleanup(ref topic);
 		}
 	}
 
@@ -478,7 +500,8 @@ internal class RtdClient
 		_permStateTopic = null;
 		// Clearing the topics also drops every watcher; callers must Watch again after a
 		// reconnect.
-		Topics.Clear();
+		lock (_topicLock)
+			Topics.Clear();
 	}
 
 	private class RtdEvents : IRTDUpdateEvent
