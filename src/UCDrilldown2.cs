@@ -250,9 +250,9 @@ namespace VelneDex
                 if (sPath != "")
                     sPath = sPath + "||";
                 sPath = sPath + sName;
-                TreeNode nodeResult = Search(nodeCur, sPath, "", false);
-                // For now, read back from the current node, even though nodeResult should work
-                nodeResult = nodeCur;
+                // Read back the category's node from the current node, then search that node, so
+                // the current node keeps its own path on its tag
+                TreeNode nodeResult = nodeCur;
                 if (nodeResult == null)
                     break;
                 foreach (TreeNode nodeTemp in nodeResult.Nodes)
@@ -261,6 +261,9 @@ namespace VelneDex
                     if (o != null && o.m_sPath == sPath)
                         nodeCur = nodeTemp;
                 }
+                if (nodeCur == nodeResult)
+                    break;
+                Search(nodeCur, sPath, "", false);
                 treeView1.SelectedNode = nodeCur;
                 nodeCur.Expand();
                 treeView1.Refresh(); // Show partial results

@@ -58,6 +58,26 @@ namespace VelneDex.Tests
                 Assert.Equal(new[] { "Grains (3)" }, Texts(tree.Nodes[1].Nodes));
                 Assert.Equal(new[] { "C@1", "C@2", "CORN.CASH.IL" }, Symbols(list));
             }
+
+            // A selection saved two levels down opens there, and its parent still searches its own category.
+            new RegUser().SetVal("SymbolSearch", "InitialTreeSelect", "Energy||Natural Gas");
+            using (Host.StartSymbolSearch())
+            using (var shown = new Form())
+            {
+                var reopened = new UCDrilldown2 { m_ParForm = this, Dock = DockStyle.Fill, RegKey = "TestSearch" };
+                reopened.LoadFromReg();
+                shown.Controls.Add(reopened);
+                shown.Show();
+                var tree = Host.Find<TreeView>(reopened, "treeView1");
+                var list = Host.Find<ListView>(reopened, "listView1");
+                Assert.Equal("Natural Gas (2)", tree.SelectedNode.Text);
+                Assert.Equal(new[] { "NG@1", "NG@2" }, Symbols(list));
+
+                TreeNode energy = tree.Nodes[0].Nodes[0];
+                tree.SelectedNode = energy;
+                Host.Raise(tree, "OnNodeMouseDoubleClick", new TreeNodeMouseClickEventArgs(energy, MouseButtons.Left, 2, 0, 0));
+                Assert.Equal(9, list.Items.Count);
+            }
         }
 
         [Fact]
