@@ -47,8 +47,8 @@ namespace VelneDex
             var now = DateTime.Now;
             // This must come before EndDateTime, because the StartDateTime setter also overwrites
             // both end pickers.
-            StartDateTime = new DateTime(now.Year, now.Month, now.Day, 23, 59, 59);
-            EndDateTime = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+            StartDateTime = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+            EndDateTime = new DateTime(now.Year, now.Month, now.Day, 23, 59, 59);
             Periods     = 10;
 
             // Only the second character is read by BlankCode; the dot is the fill combo's slot.
@@ -350,7 +350,7 @@ namespace VelneDex
             bool       minutes = m_IntervalUnit == IntervalEnum.Minute;
             bool       order   = range == RangeEnum.MostRecent || range == RangeEnum.ExpandingRange || range == RangeEnum.ExpandOnClose;
             bool       days    = (range == RangeEnum.MostRecent || range == RangeEnum.FixedRange) && m_IntervalUnit == IntervalEnum.Daily && m_IntervalAmount==1;
-            if (!days && DaysSelection != DaysEnum.TradingDays)
+            if (!days && DaysSelectionRaw != DaysEnum.TradingDays)
             {
                 days = true;
                 errorProvider1.SetError(m_comboDays, "Must use Trading Days with these settings");

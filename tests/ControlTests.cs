@@ -47,6 +47,10 @@ namespace VelneDex.Tests
         [Fact]
         public void IntervalSettingsRoundTripThroughTheRegistry()
         {
+            var fresh = new UCInterval { RangeSelection = RangeEnum.FixedRange, IntervalUnit = UCInterval.IntervalEnum.Minute };
+            Assert.Equal(DateTime.Today, fresh.StartDateTime);         // today's whole day, in order
+            Assert.Equal(DateTime.Today.AddMinutes(1439), fresh.EndDateTime);
+
             var saved = new UCInterval { RegKey = "TestInterval" };
             saved.IntervalUnit = UCInterval.IntervalEnum.Weekly;
             saved.IntervalAmount = 2;
