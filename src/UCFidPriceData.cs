@@ -88,10 +88,12 @@ namespace VelneDex
                 // Blocks until FidHistCallback closes the dialog. If it is cancelled or no text
                 // arrived, nothing is filled.
                 m_formWait.ShowDialog(this);
-                if ((m_formWait != null && m_formWait.DialogResult != DialogResult.OK) || (m_strDates == null)) {
+                DialogResult result = m_formWait.DialogResult;
+                m_formWait.Dispose();
+                m_formWait = null;
+                if (result != DialogResult.OK || (m_strDates == null)) {
                     return;
                 }
-                m_formWait = null;
             }
 
             FillPriceData(m_strDates);
