@@ -72,8 +72,8 @@ namespace VelneDex.Utils
         json
           .Select(ch => new { ch, quotes = ch == '"' ? quoteCount++ : quoteCount })
           .Select(a => new { a, lineBreak = a.ch == ',' && a.quotes % 2 == 0 ? a.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(INDENT_STRING, indentation)) : null })
-          .Select(a => new { a, openChar = a.a.ch == '{' || a.a.ch == '[' ? a.a.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : a.a.ch.ToString() })
-          .Select(a => new { a, closeChar = a.a.a.ch == '}' || a.a.a.ch == ']' ? Environment.NewLine + string.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + a.a.a.ch : a.a.a.ch.ToString() })
+          .Select(a => new { a, openChar = (a.a.ch == '{' || a.a.ch == '[') && a.a.quotes % 2 == 0 ? a.a.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(INDENT_STRING, ++indentation)) : a.a.ch.ToString() })
+          .Select(a => new { a, closeChar = (a.a.a.ch == '}' || a.a.a.ch == ']') && a.a.a.quotes % 2 == 0 ? Environment.NewLine + string.Concat(Enumerable.Repeat(INDENT_STRING, --indentation)) + a.a.a.ch : a.a.a.ch.ToString() })
           .Select(a => a.a.a.lineBreak ?? (a.a.openChar.Length > 1 ? a.a.openChar : a.closeChar));
       return string.Concat(result);
     }

@@ -86,6 +86,7 @@ internal class SymListItem : IStrings
 		m_Baggage = s.m_Baggage == null ? null : s.m_Baggage.Clone();
 		m_ID = s.m_ID;
 		m_BaseID = s.m_BaseID;
+		m_FutureChain = s.m_FutureChain;
 		m_Prefix = s.m_Prefix;
 		m_SymbolPrefix = s.m_SymbolPrefix;
 		m_SymbolBase = s.m_SymbolBase;
