@@ -20,9 +20,9 @@ namespace VelneDex
             string sFName = "";
             try
                 {
-                RegistryKey RegDTNkey = Registry.CurrentUser.OpenSubKey("Software\\MINOZO");
-                string sDir = RegDTNkey.GetValue("MINOZOBaseDir").ToString();
-                RegDTNkey.Close();
+                string sDir;
+                using (RegistryKey RegDTNkey = Registry.CurrentUser.OpenSubKey("Software\\MINOZO"))
+                    sDir = RegDTNkey.GetValue("MINOZOBaseDir").ToString();
 
                 sName = Path.Combine(sDir, @"System\VelneDex");
                 sFName = sName + ".log";

@@ -275,7 +275,7 @@ namespace VelneDex
             }
             catch (Exception x)
             {
-
+                UseWaitCursor = false;
                 if (Visible)
                     MessageBox(x.Message);
                 else if (m_Error == null)
@@ -524,8 +524,7 @@ namespace VelneDex
                     strDesc = item.SelectSingleNode("./Description").InnerText;
 
                     var nodeinactive = item.SelectSingleNode("./active");
-                    if (nodeinactive != null)
-                        strInactive = nodeinactive.InnerText;
+                    strInactive = nodeinactive != null ? nodeinactive.InnerText : "";
 
                     ListViewItem lviSym = listView1.Items.Add(strSymbol);
                     lviSym.SubItems.Add(strDesc);
@@ -766,6 +765,7 @@ namespace VelneDex
             Message.ResumeLayout(false);
             Message.PerformLayout();
             Message.ShowDialog();
+            Message.Dispose();
 
         }
 

@@ -414,9 +414,8 @@ namespace VelneDex
 
                     byte[] data = new ASCIIEncoding().GetBytes(sPostData);
                     req.ContentLength = data.Length;
-                    Stream outStm = req.GetRequestStream();
-                    outStm.Write(data, 0, data.Length);
-                    outStm.Close();
+                    using (Stream outStm = req.GetRequestStream())
+                        outStm.Write(data, 0, data.Length);
                 }
 
                 using (WebResponse resp = req.GetResponse())
@@ -439,6 +438,7 @@ namespace VelneDex
                     sMsg += String.Format("First {0} characters:\n{1}\n", lPreviewLen, sResponse.Substring(0, lPreviewLen));
                 }
                 sMsg += "\n" + e.Message;
+                this.UseWaitCursor = false;
                 throw new Exception(sMsg, e);           // Changes exception type - careful in catch!
             }
             this.UseWaitCursor = false;
@@ -561,6 +561,7 @@ namespace VelneDex
             form.ResumeLayout(false);
             form.PerformLayout();
             form.ShowDialog();
+            form.Dispose();
         }
 
         //

@@ -52,9 +52,9 @@ internal sealed class FidInfoStore
 				// the .def file beside it, so "C:\x\fids.dat" becomes "C:\x\fids.def".
 				if (fidFilename.EndsWith(".dat", StringComparison.InvariantCultureIgnoreCase))
 					fidFilename = fidFilename.Substring(0, fidFilename.Length - 4) + ".def";
-				var sr = new StreamReader(fidFilename);
 				XmlDocument xdoc = new XmlDocument();
-				xdoc.LoadXml(sr.ReadToEnd());
+				using (var sr = new StreamReader(fidFilename))
+					xdoc.LoadXml(sr.ReadToEnd());
 				var fidNodeList = xdoc.SelectNodes("//Fid");
 				foreach (XmlNode fidNode in fidNodeList)
 				{
@@ -80,10 +80,12 @@ internal sealed class FidInfoStore
 				// A synthetic entry that is added after the file loads, so it replaces any "%
 				// Change" read from the file.
 				_fidsByTag["% Change"] = new FidInfo("% Change", "% Change", PxField.FieldTypes.PctChange);
-				sr.Close();
 			}
 			catch (Exception)
 			{
+				// A part-filled map would pass for a loaded one, so it is emptied for a retry.
+				_fidsByTag.Clear();
+				_fidsByVendor.Clear();
 			}
 		}
 	}

@@ -72,10 +72,13 @@ internal class RtdClient
 				Type? type = v != null ? Type.GetType(v.ToString()) : Type.GetTypeFromProgID("ProphetX.RtdServer");
 				_rtdServer = (IRtdServer?)Activator.CreateInstance(type!);
 				// The server reports success by returning 1. After a successful connect,
-				// OKToConnect is cleared so no reconnect is attempted.
+				// OKToConnect is cleared so no reconnect is attempted; a server that did not start
+				// is terminated, as the next attempt creates another.
 				IsAlive = _rtdServer!.ServerStart(new RtdEvents()) == 1;
 				if (IsAlive)
 					OKToConnect = false;
+				else
+					_rtdServer.ServerTerminate();
 				Logging.Log(string.Format("RtdClient.Connect IsAlive={0} ProgId={1}",
 					IsAlive, "ProphetX.RtdServer"), Logging.Level.Information);
 			}
@@ -253,7 +256,7 @@ internal class RtdClient
 	public void Close()
 	{
 		ResetState();
-		_rtdServer.ServerTerminate();
+		_rtdServer?.ServerTerminate();
 	}
 
 	internal void StartConnection()
