@@ -90,60 +90,56 @@ namespace VelneDex.Fuel
         internal override void DragTheLake()
         {
             Range range;
-            int num = FidCnt();
-            int num2 = SymCnt();
+            int nFids = FidCnt();
+            int nSyms = SymCnt();
             // Field rows start below the symbol row and any description row.
-            int startIndex = 0x1 + m_nDesc;
-            for (int i = 0; i < num2; i++)
+            int nDataRow = 1 + m_nDesc;
+            for (int i = 0; i < nSyms; i++)
             {
-                range = GetCell(0, 0x1 + i);
-                string str1 = ((range.Text));
-                m_data.m_Syms[i].Symbol = str1;
+                range = GetCell(0, 1 + i);
+                m_data.m_Syms[i].Symbol = range.Text;
                 if (m_nDesc > 0)
                 {
-                    range = GetCell(0x1, 0x1 + i);
-                    PxSym local1 = m_data.m_Syms[i];
-                    string str2 = ((range.Text));
-                    local1.sDescription = str2;
+                    range = GetCell(1, 1 + i);
+                    m_data.m_Syms[i].sDescription = range.Text;
                 }
             }
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < nFids; j++)
             {
-                range = GetCell(startIndex + j, 0);
+                range = GetCell(nDataRow + j, 0);
                 
-                String str3 = ((range.Text));
-                m_data.m_Fields[j].FidName = str3;
+                m_data.m_Fields[j].FidName = range.Text;
             }
         }
         
         internal override void UpdErrVal()
         {
-            int num = FidCnt();
-            int num2 = SymCnt();
-            int num3 = 0x1 + m_nDesc;
-            for (int i = 0; i < num2; i++)
+            int nFids = FidCnt();
+            int nSyms = SymCnt();
+            int nDataRow = 1 + m_nDesc;
+            for (int i = 0; i < nSyms; i++)
             {
                 if (m_nDesc > 0)
                 {
-                    SetErrVal(GetCell(0x1, 0x1 + i), 0.0, false);
+                    SetErrVal(GetCell(1, 1 + i), 0.0, false);
                 }
                 PxSym sym = m_data.m_Syms[i];
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < nFids; j++)
                 {
                     // Only price and change cells carry the currency and unit multipliers, so only
                     // they get those values as their error value.
                     if (CvrtType(m_data.m_Fields[j]))
                     {
-                        SetErrVal(GetCell((num3 + j), (0x1 + i)), sym.dUnitMult, sym.CnvrtCur());
+                        SetErrVal(GetCell(nDataRow + j, 1 + i), sym.dUnitMult, sym.CnvrtCur());
                     }
                     else
                     {
-                        SetErrVal(GetCell((num3 + j), (0x1 + i)), 0.0, false);
+                        SetErrVal(GetCell(nDataRow + j, 1 + i), 0.0, false);
                     }
                 }
                 // The row just after the last field is the first conversion row. It is reset to 0
                 // like the other cells that are not converted.
-                SetErrVal(GetCell((num + num3), (0x1 + i)), 0.0, false);
+                SetErrVal(GetCell(nFids + nDataRow, 1 + i), 0.0, false);
             }
         }
         
@@ -151,18 +147,18 @@ namespace VelneDex.Fuel
         {
             // The data is read from the same "FuelTable" child node that StoreXml writes, and
             // before the base layout.
-            XmlNode node2 = node["FuelTable"];
-            m_data.LoadXml(node2);
-            base.LoadXml(node2);
+            XmlNode fTable = node["FuelTable"];
+            m_data.LoadXml(fTable);
+            base.LoadXml(fTable);
         }
         
         internal override void StoreXml(XmlNode node)
         {
             try
             {
-                XmlNode node2 = XmlX.InsTag(node, "FuelTable");
-                m_data.StoreXml(node2);
-                base.StoreXml(node2);
+                XmlNode fTable = XmlX.InsTag(node, "FuelTable");
+                m_data.StoreXml(fTable);
+                base.StoreXml(fTable);
             }
             catch (Exception)
             {
@@ -175,16 +171,16 @@ namespace VelneDex.Fuel
         /// </summary>
         internal bool CvrtType(PxField pxFid)
         {
-            bool flag = false;
+            bool bTyCvrt = false;
             if (pxFid.DataType == "Price" && pxFid.FidName != "Strike")
             {
-                flag = true;
+                bTyCvrt = true;
             }
             else if (pxFid.DataType == "Change")
             {
-                flag = true;
+                bTyCvrt = true;
             }
-            return flag;
+            return bTyCvrt;
         }
         
         internal int FidCnt()
@@ -199,15 +195,15 @@ namespace VelneDex.Fuel
         
         internal void UpdateTable()
         {
-            Range cell = GetCell(0x0, 0x0);
+            Range cell = GetCell(0, 0);
             cell.Formula = string.Format(_offlineForm, "Fuel");
             PxStyles.Apply(PxStyleEnum.Anchor, cell, null, null);
             SetComment(cell);
             WriteFids();
-            int num = SymCnt();
-            for (int i = 0; i < num; i++)
+            int nSyms = SymCnt();
+            for (int i = 0; i < nSyms; i++)
             {
-                WriteSyms(i, 0, (i + 1));
+                WriteSyms(i, 0, i + 1);
             }
             TableFormat format = new TableFormat(this);
             format.Adjust();
@@ -218,14 +214,14 @@ namespace VelneDex.Fuel
             Range cell;
             if (m_nDesc > 0)
             {
-                cell = GetCell(0x1, 0x0);
+                cell = GetCell(1, 0);
                 cell.Formula = "Description";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             }
-            int num = FidCnt();
-            for (int i = 0; i < num; i++)
+            int nFids = FidCnt();
+            for (int i = 0; i < nFids; i++)
             {
-                cell = GetCell(((i + 1) + m_nDesc), 0x0);
+                cell = GetCell(i + 1 + m_nDesc, 0);
                 cell.Formula = m_data.m_Fields[i].FidName;
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             }
@@ -234,17 +230,17 @@ namespace VelneDex.Fuel
             int col = 0;
             if (m_data.CnvrtCur())
             {
-                cell = GetCell(((num + 1) + m_nDesc), 0x0);
+                cell = GetCell(nFids + 1 + m_nDesc, 0);
                 cell.Formula = "Rate";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
-                cell = GetCell(((num + 2) + m_nDesc), 0x0);
+                cell = GetCell(nFids + 2 + m_nDesc, 0);
                 cell.Formula = "Currency";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
                 col = 2;
             }
             if (m_data.CnvrtUnit())
             {
-                cell = GetCell((((num + 1) + m_nDesc) + col), 0x0);
+                cell = GetCell(nFids + 1 + m_nDesc + col, 0);
                 cell.Formula = "Units";
                 PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             }
@@ -255,14 +251,14 @@ namespace VelneDex.Fuel
             Range cell;
             PxSym pxSym = m_data.m_Syms[nS];
             cell = GetCell(nRow, nCol);
-            string text1 = pxSym.Symbol;
+            string sSym = pxSym.Symbol;
             // Excel treats a leading apostrophe as a text prefix and hides it, so a second one is
             // added to keep the symbol's own apostrophe visible.
-            if (text1.StartsWith("'"))
+            if (sSym.StartsWith("'"))
             {
-                text1 = ("'" + text1);
+                sSym = "'" + sSym;
             }
-            cell.Formula = text1;
+            cell.Formula = sSym;
             PxStyles.Apply(PxStyleEnum.SymName, cell, null, null);
             string sSymRef = GetAddress(nRow, nCol, UserPrefs.MixedReference, false);
             if (m_nDesc > 0)
@@ -273,81 +269,81 @@ namespace VelneDex.Fuel
                 cell.Formula = QuoteRtdWrap(sSymRef, QT("Description"), QT("-"), false);
                 PxStyles.Apply(PxStyleEnum.SymDesc, cell, null, null);
             }
-            int num = FidCnt();
-            for (int i = 0; i < num; i++)
+            int nFids = FidCnt();
+            for (int i = 0; i < nFids; i++)
             {
                 WriteRtd(pxSym, sSymRef, i, nS, nRow, nCol);
             }
-            WriteCnvrt(pxSym, nS, ((nRow + num) + 1), nCol);
+            WriteCnvrt(pxSym, nS, nRow + nFids + 1, nCol);
         }
         
         internal void WriteRtd(PxSym pxSym, string sSymRef, int n, int nS, int nRow, int nCol)
         {
-            PxField pXField = m_data.m_Fields[n];
+            PxField pxFid = m_data.m_Fields[n];
             // Each field's title cell in column 0 is passed as the field name. The formula then
             // follows the title text.
-            string location = GetAddress((nRow + n) + 1, 0, false, UserPrefs.MixedReference);
-            string arg = QuoteRtdWrap(sSymRef, location, "0", pXField.FidName == "Market");
-            Range cell = GetCell((nRow + n) + 1, nCol);
+            string location = GetAddress(nRow + n + 1, 0, false, UserPrefs.MixedReference);
+            string arg = QuoteRtdWrap(sSymRef, location, "0", pxFid.FidName == "Market");
+            Range cell = GetCell(nRow + n + 1, nCol);
             // The rate cell is the first row after the fields. For example, with nRow 1 and 3
             // fields, the fields fill rows 2 to 4 and the rate is in row 5.
-            if (pxSym.CnvrtCur() && CvrtType(pXField))
+            if (pxSym.CnvrtCur() && CvrtType(pxFid))
             {
-                arg = (arg + " * " + GetAddress(nRow + FidCnt() + 1, nCol, false, UserPrefs.MixedReference));
+                arg = arg + " * " + GetAddress(nRow + FidCnt() + 1, nCol, false, UserPrefs.MixedReference);
             }
-            if ((pxSym.dUnitMult > 0) && CvrtType(pXField))
+            if (pxSym.dUnitMult > 0 && CvrtType(pxFid))
             {
                 // Invariant culture keeps "." as the decimal separator. The Formula property
                 // expects that regardless of the user's locale.
-                arg = (arg + " * " +
-                    Numeric.SimpleNumber(pxSym.dUnitMult, System.Globalization.CultureInfo.InvariantCulture, 10));
+                arg = arg + " * " +
+                    Numeric.SimpleNumber(pxSym.dUnitMult, System.Globalization.CultureInfo.InvariantCulture, 10);
             }
             cell.Formula = arg;
             PxStyles.Apply(PxStyleEnum.Title, cell, null, null);
             // Symbols are banded in groups of UserPrefs.CellGroupSize. The group whose index
             // matches DarkRowIx gets the even style.
-            if ((nS % UserPrefs.CellGroupSize) == DarkRowIx)
+            if (nS % UserPrefs.CellGroupSize == DarkRowIx)
             {
-                PxStyles.Apply(PxStyleEnum.DatEven, cell, pXField.DataType, pxSym.Fraction);
+                PxStyles.Apply(PxStyleEnum.DatEven, cell, pxFid.DataType, pxSym.Fraction);
             }
             else
             {
-                PxStyles.Apply(PxStyleEnum.DatOdd, cell, pXField.DataType, pxSym.Fraction);
+                PxStyles.Apply(PxStyleEnum.DatOdd, cell, pxFid.DataType, pxSym.Fraction);
             }
         }
         
         internal void WriteCnvrt(PxSym pxSym, int nS, int nRow, int nCol)
         {
             Range range;
-            Range range2;
-            int num = 0;
+            Range cRange;
+            int nOff = 0;
             if (m_data.CnvrtCur())
             {
                 range = GetCell(nRow, nCol);
-                range2 = GetCell(nRow + 1, nCol);
+                cRange = GetCell(nRow + 1, nCol);
                 // When only some symbols convert currency, the Rate and Currency cells of the
                 // others stay empty but are still styled.
                 if (pxSym.CnvrtCur())
                 {
-                    range2.Formula = (pxSym.sCnvrtSym);
-                    string str2 = GetAddress(nRow + 1, nCol, false, UserPrefs.MixedReference);
+                    cRange.Formula = pxSym.sCnvrtSym;
+                    string sCnvRef = GetAddress(nRow + 1, nCol, false, UserPrefs.MixedReference);
                     // Currencies with a constant factor use a fixed formula instead of a live
                     // quote. Names containing "(" are sent as a function rather than as a symbol.
                     if (CurrencyConversion.ConstantFactor(pxSym.sCnvrtSym) != 0.0)
                     {
-                        range.Formula = (string.Format(_currencyForm, str2));
+                        range.Formula = string.Format(_currencyForm, sCnvRef);
                     }
                     else if (pxSym.sCnvrtSym.Contains("("))
                     {
-                        range.Formula = (QuoteRtdWrapFunc(str2, "0"));
+                        range.Formula = QuoteRtdWrapFunc(sCnvRef, "0");
                     }
                     else
                     {
-                        range.Formula = (QuoteRtdWrap(str2, QT("Last"),
-                            "0", false));
+                        range.Formula = QuoteRtdWrap(sCnvRef, QT("Last"),
+                            "0", false);
                     }
                 }
-                if ((nS % UserPrefs.CellGroupSize) == DarkRowIx)
+                if (nS % UserPrefs.CellGroupSize == DarkRowIx)
                 {
                     PxStyles.Apply(PxStyleEnum.DatEven, range, null, null);
                 }
@@ -355,26 +351,26 @@ namespace VelneDex.Fuel
                 {
                     PxStyles.Apply(PxStyleEnum.DatOdd, range, null, null);
                 }
-                if ((nS % UserPrefs.CellGroupSize) == DarkRowIx)
+                if (nS % UserPrefs.CellGroupSize == DarkRowIx)
                 {
-                    PxStyles.Apply(PxStyleEnum.DatEven, range2, null, null);
+                    PxStyles.Apply(PxStyleEnum.DatEven, cRange, null, null);
                 }
                 else
                 {
-                    PxStyles.Apply(PxStyleEnum.DatOdd, range2, null, null);
+                    PxStyles.Apply(PxStyleEnum.DatOdd, cRange, null, null);
                 }
-                num = 2;
+                nOff = 2;
             }
             if (m_data.CnvrtUnit())
             {
                 // Units sits after Rate and Currency when those rows exist, and otherwise takes
                 // their place.
-                range = GetCell(nRow + num, nCol);
+                range = GetCell(nRow + nOff, nCol);
                 if (pxSym.CnvrtUnit())
                 {
-                    range.Formula = (pxSym.sUnitText);
+                    range.Formula = pxSym.sUnitText;
                 }
-                if ((nS % UserPrefs.CellGroupSize) == DarkRowIx)
+                if (nS % UserPrefs.CellGroupSize == DarkRowIx)
                 {
                     PxStyles.Apply(PxStyleEnum.DatEven, range, null, null);
                     return;
