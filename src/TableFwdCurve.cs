@@ -84,12 +84,12 @@ namespace VelneDex
 		}
 		internal override TableObj Clone(Range range = null)
 		{
-			TableFwdCurve hOrig = new TableFwdCurve();
-			hOrig.Copy(this, range);
+			TableFwdCurve hClone = new TableFwdCurve();
+			hClone.Copy(this, range);
 			// Clone becomes invalid if range is invalid
-			if (hOrig.m_anchor == null)
-				hOrig = null;
-			return hOrig;
+			if (hClone.m_anchor == null)
+				hClone = null;
+			return hClone;
 		}
 		internal TableFwdCurve(Range range, int nDesc = 0, PxSeason season = null)
 			: base(range)
@@ -134,32 +134,28 @@ namespace VelneDex
 			PxField			pxField;
 			Range			cell;
 			string			sCellText;
-			string			text;
 			int				n;
 			int				nCol = 1;
 			int				nSym = HSymCnt();
-			int				i;
+			int				nFields;
 			for (int iSym = 0; iSym < nSym; iSym++)
 			{
 				pxSym = m_data.m_Syms[iSym];
-					cell = GetCell(0, nCol);
-				text = cell.Text;
-				sCellText = text;
-				pxSym.Symbol = sCellText;
+				cell = GetCell(0, nCol);
+				pxSym.Symbol = cell.Text;
 				if (m_nDesc > 0)
 				{
 					cell = GetCell(1, nCol);
-					text = cell.Text;
-					sCellText = text;
+					sCellText = cell.Text;
 					// Strip off (Quote) on description set by AQ
-					if ((n = sCellText.IndexOf("->")) >= 0)
+					if (sCellText.IndexOf("->") >= 0)
 					{
 						if ((n = sCellText.LastIndexOf('(')) > 0)
 							sCellText = sCellText.Remove(n - 1);
 					}
 					m_data.m_Syms[iSym].sDescription = sCellText;
 				}
-				for (i = pxSym.FieldCnt(), n = 0; n < i; n++)
+				for (nFields = pxSym.FieldCnt(), n = 0; n < nFields; n++)
 				{
 					pxField = pxSym.m_Fields[n];
 					cell = GetCell(1 + m_nDesc, nCol + n);
@@ -274,17 +270,17 @@ namespace VelneDex
 				double lastDate = GetExcelDateTime(GetCell(2 + m_nDesc + ixmax, 0));
 				m_interval.m_dDateList[0] = NearestMinute(m_interval.m_dDateList[0]);
 				m_interval.m_dDateList[ixmax] = NearestMinute(m_interval.m_dDateList[ixmax]);
-				// case1 means the sheet shows the stored date list in reverse order (newest
+				// bReversed means the sheet shows the stored date list in reverse order (newest
 				// first). In that case, sheet row ix maps to list index ixmax - ix.
-				bool case1 = (firstDate == m_interval.m_dDateList[ixmax] && lastDate == m_interval.m_dDateList[0]);
-				if (case1 || (firstDate == m_interval.m_dDateList[0] && lastDate == m_interval.m_dDateList[ixmax]))
+				bool bReversed = (firstDate == m_interval.m_dDateList[ixmax] && lastDate == m_interval.m_dDateList[0]);
+				if (bReversed || (firstDate == m_interval.m_dDateList[0] && lastDate == m_interval.m_dDateList[ixmax]))
 				{
 					// Only the inner dates are refreshed from the sheet, and only when both end
 					// dates match the stored ends to the minute. Cells that read 0.0 (empty or not
 					// a date) keep their stored value.
 					for (int ix = 1; ix < ixmax; ++ix)
 					{
-						int newix = case1 ? ixmax - ix : ix;
+						int newix = bReversed ? ixmax - ix : ix;
 						double value = GetExcelDateTime(GetCell(2 + m_nDesc + ix, 0));
 						if (value != 0.0)
 							m_interval.m_dDateList[newix] = value;
