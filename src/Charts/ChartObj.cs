@@ -211,9 +211,9 @@ namespace VelneDex.Charts
             foreach (PxSym sym in symList)
             {
                 fieldCount = sym.FieldCnt();
-                // The arguments are passed in crossed order. GetLineChart receives the column
-                // offset as its fieldIx and the symbol count as its symbolIx.
-                Excel.Chart chart = GetLineChart(symbolIx, fieldCount, fieldIx, isVolStudy); //create a lineChart to format the columns and axes first
+                // GetLineChart receives the column offset of the symbol's first field as its
+                // fieldIx and the count of symbols before it as its symbolIx.
+                Excel.Chart chart = GetLineChart(fieldIx, fieldCount, symbolIx, isVolStudy); //create a lineChart to format the columns and axes first
                 chart.ChartType = xlChartType;
                 if (showLine)
                 {
@@ -222,7 +222,7 @@ namespace VelneDex.Charts
                     series.Format.Line.Visible = Microsoft.Office.Core.MsoTriState.msoTrue;
                     series.Format.Line.Weight = 1;
                 }
-                fieldName = _chartTable.GetCell(2, symbolIx + 1).Text;
+                fieldName = _chartTable.GetCell(2, fieldIx + 1).Text;
                 // In volume studies the first series is drawn as a smooth line, unless this column
                 // is Volume or a lagged Volume.
                 if (isVolStudy && fieldName != "Volume" && !fieldName.StartsWith("LAG(Volume("))
@@ -245,10 +245,10 @@ namespace VelneDex.Charts
                     axis2.ReversePlotOrder = axis.ReversePlotOrder;
                     chart.HasAxis[Excel.XlAxisType.xlCategory, Excel.XlAxisGroup.xlSecondary] = false; // and hide it again
                 }
-                // symbolIx moves past all field columns of this symbol. fieldIx counts symbols and
+                // fieldIx moves past all field columns of this symbol. symbolIx counts symbols and
                 // is used as the horizontal slot for the chart.
-                symbolIx += fieldCount;
-                fieldIx += 1;
+                fieldIx += fieldCount;
+                symbolIx += 1;
             }
         }
 
@@ -381,7 +381,7 @@ namespace VelneDex.Charts
             foreach (PxSym sym in symList)
             {
                 fldCnt = sym.FieldCnt();
-                for (int nPeriod = 0; nPeriod < fldCnt; nPeriod++)
+                for (int nField = 0; nField < fldCnt; nField++)
                 {
                     columns.Add(column++);
                 }
