@@ -369,7 +369,6 @@ namespace VelneDex
             m_WBDict[key].Remove(tNm);
         }
    
-        //  fully implemented
         internal static void BreakTable(Range xRng, TableObj to)
         {
             string sWB = m_oWB.Name;
@@ -386,7 +385,6 @@ namespace VelneDex
         }
 		
  		//////////////////////////////////////////////////////////////////////
-		// fully implemented
 		// separates an excel expression into 3 strings,
 		//		1. the function name leading up and including the requried & ending parentheses
 		//		2. the param fields with quotes still intact and non trimmed
@@ -422,7 +420,6 @@ namespace VelneDex
         }
 		
 		//////////////////////////////////////////////////////////////////////
-		// fully implemented
         internal static List<string> SplitParams(string sStr, char cDel)
         {
             char c;

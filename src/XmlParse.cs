@@ -60,12 +60,12 @@ namespace VelneDex
 					// Each child of Formats becomes one enum named after its tag, and its choices
 					// keep the order of the value attributes.
 					XmlArgEnum xEnum = new XmlArgEnum(cNode.Name,"Int");
-					for (System.Xml.XmlNode f5Node = cNode.FirstChild; f5Node != null; f5Node = f5Node.NextSibling)
+					for (System.Xml.XmlNode valueNode = cNode.FirstChild; valueNode != null; valueNode = valueNode.NextSibling)
 					{
 						// A comment or text node has no attributes.
-						if (f5Node.Attributes == null)
+						if (valueNode.Attributes == null)
 							continue;
-						foreach (System.Xml.XmlAttribute attrib in f5Node.Attributes)
+						foreach (System.Xml.XmlAttribute attrib in valueNode.Attributes)
 						{
 							if(attrib.Name=="value")
 							{
