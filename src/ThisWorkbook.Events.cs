@@ -856,7 +856,7 @@ namespace VelneDex
             }
             // On OK the selected list item is returned, or with nothing selected the field as it
             // was.
-            int index = (int)fDlg.listBox1.SelectedIndex;
+            int index = fDlg.listBox1.SelectedIndex;
             if (index < 0)
                 return fidName;
             return fDlg.listBox1.Items[index].ToString();

@@ -154,12 +154,12 @@ namespace VelneDex
             {
                 m_lv = lv;
                 m_itemMoveUp = Items.Add("Move Up");
-                m_itemMoveUp.Click += (EventHandler)parent.OnMoveUp;
+                m_itemMoveUp.Click += parent.OnMoveUp;
                 m_itemMoveDown = Items.Add("Move Down");
-                m_itemMoveDown.Click += (EventHandler)parent.OnMoveDown;
+                m_itemMoveDown.Click += parent.OnMoveDown;
                 m_itemDelete = Items.Add("Delete");
-                m_itemDelete.Click += (EventHandler)parent.OnDelete;
-                Opening += (CancelEventHandler)OnOpening;
+                m_itemDelete.Click += parent.OnDelete;
+                Opening += OnOpening;
             }
 
             /// <summary>
