@@ -1,4 +1,4 @@
-using evvorioExcel = Microsoft.Office.Interop.Excel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace VelneDex.UserSettings
 {
@@ -8,10 +8,10 @@ namespace VelneDex.UserSettings
     /// The workbook style for this colour scheme and style, such as "PxLtAccent1Anchor"; made by
     /// GetNewStyle the first time a workbook needs it.
     /// </summary>
-    private static evvorioExcel.Style GetStyle(CellColorEnum cellColor, PxStyleEnum pxStyle, BaseColorEnum baseColor)
+    private static Excel.Style GetStyle(CellColorEnum cellColor, PxStyleEnum pxStyle, BaseColorEnum baseColor)
     {
       string styleName = "Px" + _styleCode[cellColor] + baseColor.ToString() + pxStyle.ToString();
-      foreach (evvorioExcel.Style style in AppX.GetWB().Styles)
+      foreach (Excel.Style style in AppX.GetWB().Styles)
       {
         if (style.Name == styleName)
           return style;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using evvorioExcel = Microsoft.Office.Interop.Excel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace VelneDex.UserSettings
 {
@@ -11,7 +11,7 @@ namespace VelneDex.UserSettings
     /// Normal clears contents and formats and returns early; every other style gets a workbook
     /// style, a number format, and per-style extras.
     /// </summary>
-    public static void Apply(PxStyleEnum pxStyle, evvorioExcel.Range range, string datatype = null, string fraction = null)
+    public static void Apply(PxStyleEnum pxStyle, Excel.Range range, string datatype = null, string fraction = null)
     {
       if (pxStyle == PxStyleEnum.Clear)
       {
@@ -19,7 +19,7 @@ namespace VelneDex.UserSettings
         range.Style = "Normal";
         return;
       }
-      evvorioExcel.Style style = GetStyle(UserPrefs.CellColor, pxStyle, UserPrefs.BaseColor);
+      Excel.Style style = GetStyle(UserPrefs.CellColor, pxStyle, UserPrefs.BaseColor);
       range.Style = style;
       // Symbol names are forced to text so names that look like numbers or dates are not converted
       // by Excel.
@@ -33,12 +33,12 @@ namespace VelneDex.UserSettings
         // Anchor cells whose text ends in "(OFF)" turn red through a conditional format rather
         // than a fixed colour.
         var formatCondition = range.FormatConditions.Add(
-          evvorioExcel.XlFormatConditionType.xlTextString,
+          Excel.XlFormatConditionType.xlTextString,
           System.Type.Missing,
           System.Type.Missing,
           System.Type.Missing,
           "(OFF)",
-          evvorioExcel.XlContainsOperator.xlEndsWith);
+          Excel.XlContainsOperator.xlEndsWith);
         formatCondition.Interior.Color = Color.Red;
       }
       else if (pxStyle == PxStyleEnum.SymDesc)
@@ -51,7 +51,7 @@ namespace VelneDex.UserSettings
     /// Greys out the range while the top-left anchor cell contains "(OFF)"; the absolute address
     /// keeps every cell pointing at that one anchor.
     /// </summary>
-    public static void ApplyOffline(evvorioExcel.Range range)
+    public static void ApplyOffline(Excel.Range range)
     {
       string sListSeparator = UserPrefs.ListSeparator;
       // The formula separator follows the user's list separator, because the condition formula is
@@ -59,14 +59,14 @@ namespace VelneDex.UserSettings
       string sTemplate = "=FIND(\"(OFF)\"{0}{1})>0";
       string sAnchor = string.Format( sTemplate,
                                       sListSeparator,
-                                      ((evvorioExcel.Range)range[1,1]).Address[true,true,evvorioExcel.XlReferenceStyle.xlA1]);
+                                      ((Excel.Range)range[1,1]).Address[true,true,Excel.XlReferenceStyle.xlA1]);
 
       var formatCondition = range.FormatConditions.Add(
-        evvorioExcel.XlFormatConditionType.xlExpression, 
+        Excel.XlFormatConditionType.xlExpression, 
         System.Type.Missing, 
         sAnchor);
-      formatCondition.Interior.Pattern = evvorioExcel.XlPattern.xlPatternGray25;
-      formatCondition.Interior.PatternThemeColor = evvorioExcel.XlThemeColor.xlThemeColorDark1;
+      formatCondition.Interior.Pattern = Excel.XlPattern.xlPatternGray25;
+      formatCondition.Interior.PatternThemeColor = Excel.XlThemeColor.xlThemeColorDark1;
       formatCondition.Interior.PatternTintAndShade = -0.25;
     }
 
@@ -74,9 +74,9 @@ namespace VelneDex.UserSettings
     /// The styleName must not already exist in the workbook. The preset colours are set first;
     /// theme choices then overwrite interior, border and font colours.
     /// </summary>
-    private static evvorioExcel.Style GetNewStyle(CellColorEnum cellColor, PxStyleEnum pxStyle, BaseColorEnum baseColor, string styleName)
+    private static Excel.Style GetNewStyle(CellColorEnum cellColor, PxStyleEnum pxStyle, BaseColorEnum baseColor, string styleName)
     {
-      evvorioExcel.Style that = AppX.GetWB().Styles.Add(styleName);
+      Excel.Style that = AppX.GetWB().Styles.Add(styleName);
       _prepStyles[pxStyle].Invoke(that);
 
       bool isData = pxStyle == PxStyleEnum.DatOdd || pxStyle == PxStyleEnum.DatEven;
@@ -87,10 +87,10 @@ namespace VelneDex.UserSettings
       {
         // BaseColorEnum names must match XlThemeColor members once "xlThemeColor" is prepended,
         // e.g. Accent1 gives xlThemeColorAccent1; otherwise Enum.Parse throws.
-        that.Interior.ThemeColor = (evvorioExcel.XlThemeColor)System.Enum.Parse(typeof(evvorioExcel.XlThemeColor), ("xlThemeColor" + baseColor.ToString()));
-        that.Borders.ThemeColor = evvorioExcel.XlThemeColor.xlThemeColorAccent1;
+        that.Interior.ThemeColor = (Excel.XlThemeColor)System.Enum.Parse(typeof(Excel.XlThemeColor), ("xlThemeColor" + baseColor.ToString()));
+        that.Borders.ThemeColor = Excel.XlThemeColor.xlThemeColorAccent1;
         if (!isData)
-          that.Font.ThemeColor = evvorioExcel.XlThemeColor.xlThemeColorLight2;
+          that.Font.ThemeColor = Excel.XlThemeColor.xlThemeColorLight2;
         // Anchor at -0.26 gives tints of 0.74 (light), 0.638 (medium) and 0.536 (dark); odd data
         // rows get 1.0, 0.95 and 0.9.
         if (cellColor == CellColorEnum.ThemeLight)
@@ -102,12 +102,12 @@ namespace VelneDex.UserSettings
       }
 
       if (!isData)
-        that.HorizontalAlignment = evvorioExcel.XlHAlign.xlHAlignCenter;
+        that.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
 
-      that.VerticalAlignment = evvorioExcel.XlVAlign.xlVAlignCenter;
+      that.VerticalAlignment = Excel.XlVAlign.xlVAlignCenter;
 
-      that.Borders[evvorioExcel.XlBordersIndex.xlDiagonalDown].LineStyle = evvorioExcel.XlLineStyle.xlLineStyleNone;
-      that.Borders[evvorioExcel.XlBordersIndex.xlDiagonalUp].LineStyle   = evvorioExcel.XlLineStyle.xlLineStyleNone;
+      that.Borders[Excel.XlBordersIndex.xlDiagonalDown].LineStyle = Excel.XlLineStyle.xlLineStyleNone;
+      that.Borders[Excel.XlBordersIndex.xlDiagonalUp].LineStyle   = Excel.XlLineStyle.xlLineStyleNone;
       return that;
     }
 
@@ -170,7 +170,7 @@ namespace VelneDex.UserSettings
     /// Each style has a preset-colour builder. Every style passed to GetNewStyle needs an entry
     /// here, or the lookup throws.
     /// </summary>
-    private static Dictionary<PxStyleEnum, Func<evvorioExcel.Style, Object>> _prepStyles = new Dictionary<PxStyleEnum, Func<evvorioExcel.Style, Object>>
+    private static Dictionary<PxStyleEnum, Func<Excel.Style, Object>> _prepStyles = new Dictionary<PxStyleEnum, Func<Excel.Style, Object>>
                                                                   {
                                                                     { PxStyleEnum.Anchor,   SetAnchor   },
                                                                     { PxStyleEnum.Title,    SetTitle    },
@@ -180,7 +180,7 @@ namespace VelneDex.UserSettings
                                                                     { PxStyleEnum.DatOdd,   SetDataOdd  }
                                                                   };
 
-    private static object SetSymDesc(evvorioExcel.Style style)
+    private static object SetSymDesc(Excel.Style style)
     {
       style.Font.Bold = true;
       style.Font.Color = Color.DarkGoldenrod;
@@ -189,14 +189,14 @@ namespace VelneDex.UserSettings
       return null;
     }
 
-    private static object SetAnchor(evvorioExcel.Style style)
+    private static object SetAnchor(Excel.Style style)
     {
       style.Font.Bold = true;
       style.Font.Color = Color.OldLace;
       style.Interior.Color = Color.DarkGoldenrod;
       return SetBorders(style);
     }
-    private static object SetTitle(evvorioExcel.Style style)
+    private static object SetTitle(Excel.Style style)
     {
       style.Font.Bold = true;
       style.Font.Color = Color.DarkGoldenrod;
@@ -204,20 +204,20 @@ namespace VelneDex.UserSettings
       SetBorders(style);
       return null;
     }
-    private static object SetDataOdd(evvorioExcel.Style style)
+    private static object SetDataOdd(Excel.Style style)
     {
       style.Interior.Color = Color.Snow;
       return SetBorders(style);
     }
-    private static object SetDataEven(evvorioExcel.Style style)
+    private static object SetDataEven(Excel.Style style)
     {
       style.Interior.Color = Color.SeaShell;
       return SetBorders(style);
     }
-    private static object SetBorders(evvorioExcel.Style style, bool thick=false)
+    private static object SetBorders(Excel.Style style, bool thick=false)
     {
-      style.Borders.LineStyle = evvorioExcel.XlLineStyle.xlContinuous;
-      style.Borders.Weight = thick ? evvorioExcel.XlBorderWeight.xlThick : evvorioExcel.XlBorderWeight.xlThin;
+      style.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
+      style.Borders.Weight = thick ? Excel.XlBorderWeight.xlThick : Excel.XlBorderWeight.xlThin;
       style.Borders.Color = Color.DarkGoldenrod;
       return null;
     }

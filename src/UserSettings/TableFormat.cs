@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VelneDex.Charts;
-using evvorioExcel = Microsoft.Office.Interop.Excel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace VelneDex.UserSettings
 {
@@ -59,7 +59,7 @@ namespace VelneDex.UserSettings
     /// </summary>
     public void Adjust()
     {
-      evvorioExcel.Range wholeTable = m_TableObj.GetCells(0, 0, -1, -1);
+      Excel.Range wholeTable = m_TableObj.GetCells(0, 0, -1, -1);
       //  make all columns the same size
       wholeTable.EntireColumn.ColumnWidth = UserPrefs.MinimumColumnWidth;
       //  expand columns to fit the data
@@ -77,7 +77,7 @@ namespace VelneDex.UserSettings
       //  Put the full descriptions in place, fit the row heights
       //  and keep them fixed.
       //  Save working formula
-      evvorioExcel.Range descriptions = m_TableObj.GetCells(1, 0, 1, -1);
+      Excel.Range descriptions = m_TableObj.GetCells(1, 0, 1, -1);
       // Descriptions are normally formulas; they are replaced with literal full text so AutoFit
       // sizes for it, then put back.
       object savedFormula = descriptions.Formula;
@@ -95,7 +95,7 @@ namespace VelneDex.UserSettings
         index += ps.m_Fields.Count==0 ? 1 : ps.m_Fields.Count;
       }
       descriptions.Rows.AutoFit();
-      foreach (evvorioExcel.Range row in descriptions.Rows)
+      foreach (Excel.Range row in descriptions.Rows)
       {
         // Assigning the fitted height back fixes it, so it stays put when the shorter formula
         // results return.
@@ -107,7 +107,7 @@ namespace VelneDex.UserSettings
     }
     protected void AdjustWidths()
     {
-      evvorioExcel.Range cells;
+      Excel.Range cells;
       if (_isQuotes)
       {
         if (_isHorizontal)
@@ -170,11 +170,11 @@ namespace VelneDex.UserSettings
     /// Fitting can shrink a column, so each keeps the larger of its earlier width and the fitted
     /// width.
     /// </summary>
-    protected void ColumnFit(evvorioExcel.Range cells)
+    protected void ColumnFit(Excel.Range cells)
     {
       //  Excel AutoFit doesn't always work for infOnly data. Sometimes fits too well.
       //  Use max of previous column width and fitted width.
-      foreach (evvorioExcel.Range column in cells)
+      foreach (Excel.Range column in cells)
       {
         double width = column.ColumnWidth;
         column.Columns.AutoFit();
