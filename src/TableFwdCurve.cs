@@ -128,7 +128,7 @@ namespace VelneDex
 		{
 			return m_data.TotCnt() + 1;
 		}
-		internal override void DragTheLake()
+		internal override void ReadFromSheet()
 		{
 			PxSym			pxSym;
 			PxField			pxField;

@@ -207,7 +207,7 @@ namespace VelneDex
         /// <summary>
         /// Construct a PxSYm object for each history symbol and populate the settings
         /// </summary>
-        internal override void DragTheLake()
+        internal override void ReadFromSheet()
         {
             PxSym pxSym;
             PxField pxFld;

@@ -210,7 +210,7 @@ namespace VelneDex
             }
             return b;
         }
-        internal virtual void DragTheLake()
+        internal virtual void ReadFromSheet()
         {
         }
         internal virtual void UpdErrVal()

@@ -86,7 +86,7 @@ namespace VelneDex
       return nCols;
     }
     //===============================================================
-    internal override void DragTheLake()
+    internal override void ReadFromSheet()
     {
       PxSym pxSym;
       Excel.Range rng;

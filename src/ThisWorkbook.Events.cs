@@ -408,7 +408,7 @@ namespace VelneDex
                 return;
             }
             DialogResult oDR = DialogResult.None;
-            to.DragTheLake();
+            to.ReadFromSheet();
             if (to.GetType() == typeof(TableQuote))
             {
                 oDR = OpenQuoteDlg((TableQuote)to, anchor);

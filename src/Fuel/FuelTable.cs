@@ -87,7 +87,7 @@ namespace VelneDex.Fuel
             return SymCnt() + 1;
         }
         
-        internal override void DragTheLake()
+        internal override void ReadFromSheet()
         {
             Range range;
             int nFids = FidCnt();
