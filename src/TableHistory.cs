@@ -999,7 +999,7 @@ namespace VelneDex
         /// </summary>
         internal int WriteDate(int nStartRow = 0)
         {
-            string s = GetAddress(0, 1, UserPrefs.MixedReference, false);
+            string sRef = GetAddress(0, 1, UserPrefs.MixedReference, false);
             int row = 1 + m_nDesc;
             Range cell;
             string sDataType = m_interval.GetDTText();
@@ -1012,7 +1012,7 @@ namespace VelneDex
                 PxStyles.Apply(PxStyleEnum.Title, cell);
             }
 
-            var t = GetAddress(row, 0, UserPrefs.MixedReference, false);
+            var sDTRef = GetAddress(row, 0, UserPrefs.MixedReference, false);
             // Fixed, single-date and expand-on-close tables, and expanding tables ordered
             // oldest-first, write the stored date list as values. All other tables write live
             // formulas.
@@ -1027,7 +1027,7 @@ namespace VelneDex
             bool bSingleUseLatestDateFirst = m_interval.m_RangeSelection == RangeEnum.MostRecent && !m_interval.m_bNewest ||
                                               m_interval.m_RangeSelection == RangeEnum.ExpandOnClose && m_interval.m_bNewest;
             var rel = bSingleUseLatestDateFirst ? m_interval.m_nPeriods : 1;
-            var w = GetAddress(row + rel, 0, UserPrefs.MixedReference, false);
+            var sPreDate = GetAddress(row + rel, 0, UserPrefs.MixedReference, false);
             // With bottom-up placement the existing rows shift when periods are added, so the
             // whole list is rewritten instead of only the new rows.
             if (bUseStaticDate && bSingleUseLatestDateFirst)
@@ -1046,7 +1046,7 @@ namespace VelneDex
                 {
                     // The offset -r asks the history server for the date r periods back, so
                     // trading-day tables follow the server's calendar.
-                    string sFmla = HistRtdWrap(s, QT(""), (-r).ToString(), t, "0", false);
+                    string sFmla = HistRtdWrap(sRef, QT(""), (-r).ToString(), sDTRef, "0", false);
                     cell.Formula = sFmla;
                 }
                 else
@@ -1065,8 +1065,8 @@ namespace VelneDex
                             }
                         }
                         // The first date falls back to TODAY() or the last workday when the
-                        // history lookup fails. Later rows count back from the cell at w.
-                        sFmla = HistRtdWrap(s, QT(""), "0", t, null, false)
+                        // history lookup fails. Later rows count back from the cell at sPreDate.
+                        sFmla = HistRtdWrap(sRef, QT(""), "0", sDTRef, null, false)
                             .Insert(1, "IF(ISERROR(");
                         sFmla += ")" + UserPrefs.Comma + t0.ToOADate() + UserPrefs.Comma;
                         sFmla += m_interval.m_days == PxInterval.DayEnum.CalendarDays ? "TODAY())" : "WORKDAY(TODAY()+1" + UserPrefs.Comma + "-1))";
@@ -1074,10 +1074,10 @@ namespace VelneDex
                     {
                         // Calendar days count back one day per row from the first date cell. For
                         // example, row 3 is the first date minus 3.
-                        sFmla = String.Format("={0}-{1}", w, r);
+                        sFmla = String.Format("={0}-{1}", sPreDate, r);
                     }
                     else {
-                        sFmla = String.Format("=WORKDAY({0}{1}-{2})", w, UserPrefs.Comma, r);
+                        sFmla = String.Format("=WORKDAY({0}{1}-{2})", sPreDate, UserPrefs.Comma, r);
                     }
                     cell.Formula = sFmla;
                 }
@@ -1536,11 +1536,11 @@ namespace VelneDex
                 m_interval.m_dDateList.AddRange(dDates);
                 // Holds the period count before m_nPeriods is raised. WriteDate and WriteFid then
                 // start at this row and write only the new rows, leaving the existing ones alone.
-                int countAfter = m_interval.m_nPeriods;
+                int nNewStart = m_interval.m_nPeriods;
                 // Must be set before WriteDate, WriteFid and WriteFormulas, since all of them loop
                 // up to m_nPeriods and place the average and std dev rows after it.
                 m_interval.m_nPeriods = m_interval.m_dDateList.Count;
-                WriteDate(countAfter);
+                WriteDate(nNewStart);
 
                 int nSym = HSymCnt();
                 PxSym pxSym;
@@ -1548,7 +1548,7 @@ namespace VelneDex
                 for (int s = 0; s < nSym; s++)
                 {
                     pxSym = m_data.m_Syms[s];
-                    WriteFid(pxSym, 0, column, countAfter);
+                    WriteFid(pxSym, 0, column, nNewStart);
                     column = column + pxSym.FieldCnt();
                 }
                 WriteFormulas();
