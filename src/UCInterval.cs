@@ -117,7 +117,7 @@ namespace VelneDex
         /// This reads the text box with int.Parse, so non-integer text makes the getter throw.
         /// Validation runs only when focus leaves the box.
         /// </summary>
-        internal int Periods { get { return m_comboRange.SelectedIndex == 4 ? 1 : int.Parse(m_textPeriods.Text); } set { m_textPeriods.Text = value.ToString(); } }
+        internal int Periods { get { return m_comboRange.SelectedIndex == (int)RangeEnum.SingleDate ? 1 : int.Parse(m_textPeriods.Text); } set { m_textPeriods.Text = value.ToString(); } }
         internal DateTime StartDateTime
         {
             // Most Recent has no start and returns default(DateTime). The time of day is included
@@ -135,8 +135,8 @@ namespace VelneDex
         }
         internal DateTime EndDateTime
         {
-            // Only Fixed Range (index 1) has an end.
-            get { return m_comboRange.SelectedIndex != 1 ? default(DateTime) : GetDateTime(m_dateEnd, m_IntervalUnit == IntervalEnum.Minute ? m_timeEnd : null); }
+            // Only Fixed Range has an end.
+            get { return m_comboRange.SelectedIndex != (int)RangeEnum.FixedRange ? default(DateTime) : GetDateTime(m_dateEnd, m_IntervalUnit == IntervalEnum.Minute ? m_timeEnd : null); }
             set
             {
                 m_dateEnd.Value = new DateTime(value.Year, value.Month, value.Day);
@@ -309,9 +309,7 @@ namespace VelneDex
             var val = date.Value;
             if (time != null)
             {
-                var timeVal = time.Value;
-                timeVal = val.AddHours(timeVal.Hour);
-                val = timeVal.AddMinutes(time.Value.Minute);
+                val = val.AddHours(time.Value.Hour).AddMinutes(time.Value.Minute);
             }
             return val;
         }
@@ -338,8 +336,7 @@ namespace VelneDex
         {
             // formats the right combo box text according to the interval and amount
             string strUnits = new string[] { "Day", "Week", "Month", "Minute" }[(int)m_IntervalUnit];
-            int    interval = m_IntervalAmount;
-            m_comboInterval.Text = $"{interval} {strUnits}";
+            m_comboInterval.Text = $"{m_IntervalAmount} {strUnits}";
         }
         private void ShowControls()
         {
@@ -473,7 +470,7 @@ namespace VelneDex
             if (periods > PeriodLimit)
             {
                 e.Cancel = true;
-                errorProvider1.SetError(m_textPeriods, String.Format($"Too many periods, limit {PeriodLimit}"));
+                errorProvider1.SetError(m_textPeriods, $"Too many periods, limit {PeriodLimit}");
                 return;
             }
         }
