@@ -778,15 +778,15 @@ namespace VelneDex
 			string[] argvals = new string[m_listArgs.Count];
 			bool[] hasref = new bool[m_listArgs.Count];
 			string escaped = null;
-			bool dummy = false;
+			bool symHasRefs = false;
 			if(null != symExp)
-				escaped = EscapeCellRefs(symExp, out dummy);
+				escaped = EscapeCellRefs(symExp, out symHasRefs);
 			if(m_listArgs.Count > 0 && m_listArgs[j].m_strName == "Symbol")
 			{
 				if (null == escaped)
 					return null;
 				argvals[j] = escaped;
-				hasref[j] = dummy;
+				hasref[j] = symHasRefs;
 				j++;
 			}
 			bool bandSet=false;
