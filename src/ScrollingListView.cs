@@ -35,8 +35,7 @@ namespace VelneDex
 		{
 			// LVM_GETTOPINDEX returns the index of the first visible item, which stands for the
 			// vertical scroll position.
-			get { return ((IntPtr)
-				WinAPI.SendMessage(this.Handle, LVM_GETTOPINDEX, (IntPtr) 0, (IntPtr) 0)).ToInt32(); }
+			get { return WinAPI.SendMessage(this.Handle, LVM_GETTOPINDEX, (IntPtr) 0, (IntPtr) 0).ToInt32(); }
 		}
 		#endregion
 
