@@ -426,17 +426,17 @@ namespace VelneDex.Charts
             Excel.Series series;
             string formula;
 
-            foreach (var scope in this.ChartArea.Worksheet.Shapes)
+            foreach (var shapeItem in this.ChartArea.Worksheet.Shapes)
             {
-                shape = (Excel.Shape)scope;
+                shape = (Excel.Shape)shapeItem;
                 if (_chartNames.Contains(shape.Name))
                 {
                     chart = shape.Chart;
                     if (chart != null)
                     {
-                        foreach (dynamic series2 in chart.SeriesCollection())
+                        foreach (dynamic seriesItem in chart.SeriesCollection())
                         {
-                            series = (Excel.Series)series2;
+                            series = (Excel.Series)seriesItem;
                             // Only R1C1 ranges of the form RnCn:RnCn in the series formula are
                             // matched. Single-cell references, such as a series name, never match,
                             // so they keep pointing at the same cell.
